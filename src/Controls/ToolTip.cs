@@ -1,0 +1,8 @@
+namespace Renvaren.Controls
+{
+	public enum ToolTipType
+	{
+		Triangle,
+		Dots
+	}
+}

@@ -1,0 +1,8 @@
+namespace Renvaren.Drawing
+{
+	public enum FillDirection
+	{
+		Horizontal,
+		Vertical
+	}
+}

@@ -1,0 +1,10 @@
+namespace Renvaren.Drawing
+{
+	public enum ImageFormatEx
+	{
+		Bmp,
+		Png,
+		Jpeg,
+		Gif
+	}
+}

@@ -1,0 +1,7 @@
+namespace Renvaren.Drawing.Imaging
+{
+	enum BitmapLockMode
+	{
+		Read = 0x0001,
+	}
+}
