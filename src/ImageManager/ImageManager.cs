@@ -29,6 +29,7 @@ namespace Renvaren.ImageManager
 		public ImageManager()
 		{
 			m_imageManagerType = ImageManagerType.Content;
+			Init();
 		}
 		public ImageManager(Type resourceType)
 			: this(resourceType, ImageManagerType.ResX)
@@ -304,7 +305,7 @@ namespace Renvaren.ImageManager
 
 		private Bitmap LoadImageForDpi(Stream imageStream, byte[] imageData, string fileName, Size oldDpi, Size newDpi)
 		{
-			if (oldDpi.Width == newDpi.Width && oldDpi.Height == newDpi.Height)
+			if (oldDpi.IsEmpty || (oldDpi.Width == newDpi.Width && oldDpi.Height == newDpi.Height))
 			{
 				if (imageStream != null)
 					return BitmapEx.FromStream(imageStream);
@@ -532,7 +533,7 @@ namespace Renvaren.ImageManager
 									folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
 									if(folder != null)
 									{
-										folder += "\\Theme";
+										folder = Path.Combine(new Uri(folder).LocalPath, "Theme");
 										if (!File.Exists(folder))
 											Directory.CreateDirectory(folder);
 									}
@@ -565,7 +566,7 @@ namespace Renvaren.ImageManager
 				return null;
 			}
 
-			string fileName = string.Format("{0}\\{1}.{2}x{3}.png", folder, name, dpi.Width.ToString(), dpi.Height.ToString());
+			string fileName = Path.Combine(folder, string.Format("{0}.{1}x{2}.png", name, dpi.Width.ToString(), dpi.Height.ToString()));
 
 			if (!File.Exists(fileName))
 			{

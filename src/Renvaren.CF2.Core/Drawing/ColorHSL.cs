@@ -47,7 +47,10 @@ namespace Renvaren.Drawing
 
 			// R=G=B => h=0°,s=0%
 			if (cmax == cmin)
-				m_h = m_s = m_l = (double)0;
+			{
+				m_h = m_s = (double)0;
+				m_l = cmax;
+			}
 			else
 			{
 				// Cmax-Cmin

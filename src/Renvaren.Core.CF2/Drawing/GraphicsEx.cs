@@ -190,7 +190,7 @@ namespace Renvaren.Drawing
 					{
 						uint src1Color = src1[j];
 						uint src2Color = src2[j];
-						dst[j] = DrawHelper.MakeAlpha16_16(op, src1Color, src2Color);
+						dst[j] = AlphaImage32Primitives.MakeAlpha16_16(op, src1Color, src2Color);
 					}
 					dst += dstWidth;
 					src1 += src1Width;

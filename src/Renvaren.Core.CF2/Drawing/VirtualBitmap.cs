@@ -168,14 +168,14 @@ namespace Renvaren.Drawing {
                 return DeleteDC_DK(hdc);
         }
 
-        private static IntPtr GetDC(IntPtr hWnd) {
+        internal static IntPtr GetDC(IntPtr hWnd) {
             if (System.Environment.OSVersion.Platform == PlatformID.WinCE)
                 return GetDC_CE(hWnd);
             else
                 return GetDC_DK(hWnd);
         }
 
-        private static int ReleaseDC(IntPtr hWnd, IntPtr hDC) {
+        internal static int ReleaseDC(IntPtr hWnd, IntPtr hDC) {
             if (System.Environment.OSVersion.Platform == PlatformID.WinCE)
                 return ReleaseDC_CE(hWnd, hDC);
             else

@@ -32,7 +32,7 @@ namespace Renvaren.Drawing
 			max = r > g ? r : g;
 			max = max > b ? max : b;
 
-			m_v = (double)max;				// v
+			m_v = (double)max / 255d;		// v
 
 			delta = max - min;
 
@@ -89,6 +89,7 @@ namespace Renvaren.Drawing
 		{
 			if (saturation <= 0)
 				return Color.Empty;
+			value *= 255d;
 			double hh = hue >= 360d ? 0d : hue / 60d;
 			double p, q, t, f;
 			long i;
