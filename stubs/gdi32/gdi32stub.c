@@ -17,8 +17,7 @@
 #define SRCCOPY 0x00CC0020u
 #define BI_RGB 0
 #define BI_BITFIELDS 3
-#define MAX_SIDE 65536
-
+#define MAX_SIDE 65536 /* largest width or height we accept */
 #define GDIP_OK 0
 #define UNIT_PIXEL 2
 #define PIXEL_FORMAT_32BPP_ARGB 0x26200A
@@ -133,18 +132,11 @@ static uint32_t get_rgb(Obj *b, int x, int y)
 
     if (b->bpp == 32) return ((uint32_t *)row(b, y))[x] & 0xFFFFFF;
     v = ((uint16_t *)row(b, y))[x];
-    if (b->is555) {
-        r = (v >> 10) & 31;
-        g = (v >> 5) & 31;
-        g = (g << 3) | (g >> 2);
-    } else {
-        r = (v >> 11) & 31;
-        g = (v >> 5) & 63;
-        g = (g << 2) | (g >> 4);
-    }
-    r = (r << 3) | (r >> 2);
-    bl = ((v & 31) << 3) | ((v & 31) >> 2);
-    return (r << 16) | (g << 8) | bl;
+    r = b->is555 ? (v >> 10) & 31 : v >> 11;
+    g = b->is555 ? (v >> 5) & 31 : (v >> 5) & 63;
+    bl = v & 31;
+    g = b->is555 ? (g << 3 | g >> 2) : (g << 2 | g >> 4);
+    return (r << 3 | r >> 2) << 16 | g << 8 | (bl << 3 | bl >> 2);
 }
 
 /* Writes pixel (x, y) from 0x00RRGGBB. */

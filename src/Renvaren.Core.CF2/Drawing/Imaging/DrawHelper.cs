@@ -60,13 +60,17 @@ namespace Renvaren.Drawing.Imaging
 			Point[] points = ArcPiePoints(x, y, width, height, startAngle, sweepAngle, !arc && !inverted);
 			if (inverted)
 			{
-				// the corner of the box in the middle of the arc closes the part outside the arc
+				// from the arc's end along the box to its corner in the middle of the arc and back to the arc's start;
+				// on the right and bottom the path runs just past the box, so that its last column and row are filled
+				int right = (int)Math.Round(x + width);
+				int bottom = (int)Math.Round(y + height);
 				double middle = (startAngle + sweepAngle / 2) * Math.PI / 180;
-				Point[] withCorner = new Point[points.Length + 1];
-				points.CopyTo(withCorner, 0);
-				withCorner[points.Length] = new Point((int)Math.Round(Math.Cos(middle) > 0 ? x + width : x),
-					(int)Math.Round(Math.Sin(middle) > 0 ? y + height : y));
-				points = withCorner;
+				Point[] outside = new Point[points.Length + 3];
+				points.CopyTo(outside, 0);
+				outside[points.Length] = PastBox(points[points.Length - 1], right, bottom);
+				outside[points.Length + 1] = new Point(Math.Cos(middle) > 0 ? right + 1 : (int)Math.Round(x), Math.Sin(middle) > 0 ? bottom + 1 : (int)Math.Round(y));
+				outside[points.Length + 2] = PastBox(points[0], right, bottom);
+				points = outside;
 			}
 
 			if (brush != null)
@@ -81,6 +85,11 @@ namespace Renvaren.Drawing.Imaging
 				else
 					gr.DrawPolygon(pen, points);
 			}
+		}
+
+		private static Point PastBox(Point point, int right, int bottom)
+		{
+			return new Point(point.X == right ? right + 1 : point.X, point.Y == bottom ? bottom + 1 : point.Y);
 		}
 
 		/// <summary>
@@ -172,8 +181,8 @@ namespace Renvaren.Drawing.Imaging
 			if (rect.Width <= 0 || rect.Height <= 0)
 				return;
 
-			// the colour stops, in pixels along the direction
-			int last = length - 1;
+			// the colour stops, in pixels along the direction; the end colour lies just past the last pixel,
+			// so that a part of a larger gradient (GraphicsEx.DrawGradient with a source rectangle) draws the same pixels
 			int[] positions = new int[4];
 			Color[] colors = new Color[4];
 			int count = 0;
@@ -181,22 +190,22 @@ namespace Renvaren.Drawing.Imaging
 			colors[count++] = gradientColor.StartColor;
 			if (gradientColor.MiddleColor1 != Color.Transparent)
 			{
-				positions[count] = last * gradientColor.MiddleColor1Offset / 100;
+				positions[count] = length * gradientColor.MiddleColor1Offset / 100;
 				colors[count++] = gradientColor.MiddleColor1;
 			}
 			if (gradientColor.MiddleColor2 != Color.Transparent)
 			{
-				positions[count] = last * gradientColor.MiddleColor2Offset / 100;
+				positions[count] = length * gradientColor.MiddleColor2Offset / 100;
 				colors[count++] = gradientColor.MiddleColor2;
 				if (count == 3 && positions[2] < positions[1])
 				{
 					positions[2] = positions[1];
-					positions[1] = last * gradientColor.MiddleColor2Offset / 100;
+					positions[1] = length * gradientColor.MiddleColor2Offset / 100;
 					colors[2] = colors[1];
 					colors[1] = gradientColor.MiddleColor2;
 				}
 			}
-			positions[count] = last;
+			positions[count] = length;
 			colors[count++] = gradientColor.EndColor;
 
 			// fill the runs of one colour
