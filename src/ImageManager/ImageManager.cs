@@ -192,7 +192,7 @@ namespace Renvaren.ImageManager
 							{
 								// relative path - we need to use content location
 								// in fact, this path is invalid due '\' and '/' characters
-								string executablePath = new Uri(Path.GetDirectoryName(m_imageManagerAssembly.GetName().CodeBase)).LocalPath;
+								string executablePath = Path.GetDirectoryName(new Uri(m_imageManagerAssembly.GetName().CodeBase).LocalPath);
 
 								executablePath = executablePath.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
 
@@ -530,10 +530,10 @@ namespace Renvaren.ImageManager
 								if (folder == null)
 								{
 									// create temp folder
-									folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+									folder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 									if(folder != null)
 									{
-										folder = Path.Combine(new Uri(folder).LocalPath, "Theme");
+										folder = Path.Combine(folder, "Theme");
 										if (!File.Exists(folder))
 											Directory.CreateDirectory(folder);
 									}

@@ -46,16 +46,9 @@ typedef struct Obj {
     unsigned char *bits;
 } Obj;
 
-typedef struct {
-    uint32_t GdiplusVersion;
-    void *DebugEventCallback;
-    int SuppressBackgroundThread, SuppressExternalCodecs;
-} GdipStartupInput;
-
 /* The few libgdiplus functions we use; state 0 = not looked up, 1 = ok, -1 = missing. */
 static struct {
     int state;
-    int (*Startup)(uintptr_t *, const GdipStartupInput *, void *);
     int (*CreateBitmapFromScan0)(int, int, int, int, void *, void **);
     int (*GetImageGraphicsContext)(void *, void **);
     int (*DrawImageRectRectI)(void *, void *, int, int, int, int,
@@ -105,14 +98,13 @@ static int load_gdiplus(void)
         gdip.state = -1;
         lib = dlopen("libgdiplus.so.0", RTLD_NOW); /* already loaded by Mono */
         if (!lib) return 0;
-        gdip.Startup = dlsym(lib, "GdiplusStartup");
         gdip.CreateBitmapFromScan0 = dlsym(lib, "GdipCreateBitmapFromScan0");
         gdip.GetImageGraphicsContext = dlsym(lib, "GdipGetImageGraphicsContext");
         gdip.DrawImageRectRectI = dlsym(lib, "GdipDrawImageRectRectI");
         gdip.DisposeImage = dlsym(lib, "GdipDisposeImage");
         gdip.GetDC = dlsym(lib, "GdipGetDC");
         gdip.ReleaseDC = dlsym(lib, "GdipReleaseDC");
-        if (gdip.Startup && gdip.CreateBitmapFromScan0 && gdip.GetImageGraphicsContext
+        if (gdip.CreateBitmapFromScan0 && gdip.GetImageGraphicsContext
             && gdip.DrawImageRectRectI && gdip.DisposeImage && gdip.GetDC && gdip.ReleaseDC)
             gdip.state = 1;
     }
@@ -239,14 +231,13 @@ static int blit(void *hdst, int dx, int dy, int dw, int dh,
  */
 void *GetDC(void *hwnd)
 {
-    GdipStartupInput input = { 1, NULL, 0, 0 };
-    uintptr_t token = 0;
     void *image = NULL, *graphics = NULL;
 
     if (hwnd) return NULL;
     pthread_mutex_lock(&lock);
-    /* GdiplusStartup does nothing if Mono's System.Drawing already called it */
-    if (!screen_dc && load_gdiplus() && gdip.Startup(&token, &input, NULL) == GDIP_OK
+    /* fails until Mono's System.Drawing has started libgdiplus: starting it here
+       would leave Mono without its token, and its images would never be freed */
+    if (!screen_dc && load_gdiplus()
         && gdip.CreateBitmapFromScan0(1, 1, 0, PIXEL_FORMAT_32BPP_ARGB, NULL, &image) == GDIP_OK) {
         if (gdip.GetImageGraphicsContext(image, &graphics) == GDIP_OK)
             screen_dc = graphics; /* kept, with its image, until the process ends */
