@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 
 namespace Renvaren.Drawing
@@ -6,70 +5,33 @@ namespace Renvaren.Drawing
 	/// <summary>
 	/// A VirtualBitmap that a control draws into before it shows it, kept by <see cref="VirtualBackBufferManager"/>.
 	/// </summary>
-	public class VirtualBackBuffer : IDisposable
+	public class VirtualBackBuffer : BackBufferBase<VirtualBitmap>
 	{
-		private VirtualBitmap m_image;
-		private Graphics m_graphics;
-		private bool m_disposed;
-
 		/// <summary>
-		/// Gets the Graphics that draws into the back buffer, made large enough for the size.
+		/// Makes the VirtualBitmap of a size, in the screen's format.
 		/// </summary>
-		/// <param name="size">The size to draw.</param>
-		/// <returns>The Graphics of the back buffer; a larger size than before makes the buffer again.</returns>
-		public Graphics GetGraphics(Size size)
+		/// <param name="size">The size.</param>
+		protected override VirtualBitmap CreateImage(Size size)
 		{
-			if (m_image == null || size.Width > m_image.Width || size.Height > m_image.Height)
-			{
-				if (m_image != null)
-					size = new Size(Math.Max(size.Width, m_image.Width), Math.Max(size.Height, m_image.Height));
-				ReleaseImage();
-				m_image = new VirtualBitmap(size.Width, size.Height);
-				m_graphics = GraphicsEx.FromVirtualImage(m_image);
-			}
-			return m_graphics;
+			return new VirtualBitmap(size.Width, size.Height);
 		}
 
 		/// <summary>
-		/// If the Graphics device is the one that draws into this back buffer, returns the back buffer's VirtualBitmap.
+		/// Gets the size of the VirtualBitmap.
 		/// </summary>
-		/// <param name="gr">The Graphics device.</param>
-		public VirtualBitmap GetImage(Graphics gr)
+		/// <param name="image">The VirtualBitmap.</param>
+		protected override Size GetSize(VirtualBitmap image)
 		{
-			if (gr != null && gr == m_graphics)
-				return m_image;
-			return null;
+			return new Size(image.Width, image.Height);
 		}
 
 		/// <summary>
-		/// Gets a value indicating whether the back buffer is disposed.
+		/// Makes the Graphics that draws into the VirtualBitmap, over its memory device context.
 		/// </summary>
-		public bool IsDisposed
+		/// <param name="image">The VirtualBitmap.</param>
+		protected override Graphics CreateGraphics(VirtualBitmap image)
 		{
-			get { return m_disposed; }
-		}
-
-		/// <summary>
-		/// Releases the VirtualBitmap and its Graphics.
-		/// </summary>
-		public void Dispose()
-		{
-			ReleaseImage();
-			m_disposed = true;
-		}
-
-		private void ReleaseImage()
-		{
-			if (m_graphics != null)
-			{
-				m_graphics.Dispose();
-				m_graphics = null;
-			}
-			if (m_image != null)
-			{
-				m_image.Dispose();
-				m_image = null;
-			}
+			return GraphicsEx.FromVirtualImage(image);
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace Renvaren.Drawing
 	/// </summary>
 	public static class VirtualBackBufferManager
 	{
-		static Hashtable m_backBuffers = null;
-		static object m_lockObject = new object();
+		static Hashtable m_backBuffers = new Hashtable();
 
 		/// <summary>
 		/// Gets the virtual back buffer kept under the key, made anew when there is none or it is disposed.
@@ -31,21 +30,7 @@ namespace Renvaren.Drawing
 		/// </summary>
 		public static Hashtable BackBuffers
 		{
-			get
-			{
-				Hashtable result;
-				lock (m_lockObject)
-				{
-					if (m_backBuffers == null)
-					{
-						m_backBuffers = new Hashtable();
-					}
-
-					result = m_backBuffers;
-				}
-
-				return result;
-			}
+			get { return m_backBuffers; }
 		}
 	}
 }
