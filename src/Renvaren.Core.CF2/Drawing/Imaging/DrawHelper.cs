@@ -302,12 +302,12 @@ namespace Renvaren.Drawing.Imaging
 		/// <param name="opacity">The opacity (0 - 255).</param>
 		public static void DrawImage(Graphics gr, Image image, Rectangle destRect, Rectangle srcRect, int opacity)
 		{
-			Bitmap bmp = (Bitmap)image;
 			if (Environment.OSVersion.Platform == PlatformID.WinCE)
 			{
 				Bitmap backBuffer = GraphicsEx.GetBackBufferImage(gr);
 				if (backBuffer != null)
 				{
+					Bitmap bmp = (Bitmap)image;
 					BitmapData dstBD = backBuffer.LockBits(new Rectangle(0, 0, backBuffer.Width, backBuffer.Height), ImageLockMode.ReadWrite, PixelFormat.Format16bppRgb565);
 					BitmapData srcBD = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb565);
 					try
@@ -329,7 +329,7 @@ namespace Renvaren.Drawing.Imaging
 			{
 				using (Graphics partGr = Graphics.FromImage(part))
 				{
-					partGr.DrawImage(bmp, new Rectangle(0, 0, srcRect.Width, srcRect.Height), srcRect, GraphicsUnit.Pixel);
+					partGr.DrawImage(image, new Rectangle(0, 0, srcRect.Width, srcRect.Height), srcRect, GraphicsUnit.Pixel);
 				}
 				BitmapData bd = part.LockBits(new Rectangle(0, 0, part.Width, part.Height), ImageLockMode.ReadWrite, argb);
 				try
