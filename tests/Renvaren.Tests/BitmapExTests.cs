@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
 using Renvaren.Drawing;
 using Xunit;
 
@@ -104,6 +105,20 @@ namespace Renvaren.Tests
 				Assert.False(BitmapEx.HasAlphaChannel(rgb));
 				Assert.False(BitmapEx.HasAlphaChannel(null));
 			}
+		}
+
+		[Fact]
+		public void Create_KeepsNoAlphaBitmapAlive()
+		{
+			WeakReference created = null;
+			Thread thread = new Thread(() => created = new WeakReference(BitmapEx.Create(4, 4, PixelFormatEx.Format32bppArgb)));
+			thread.Start();
+			thread.Join();
+
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			Assert.False(created.IsAlive);
 		}
 
 		[Fact]
