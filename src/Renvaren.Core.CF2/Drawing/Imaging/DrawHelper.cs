@@ -199,10 +199,12 @@ namespace Renvaren.Drawing.Imaging
 				colors[count++] = gradientColor.MiddleColor2;
 				if (count == 3 && positions[2] < positions[1])
 				{
-					positions[2] = positions[1];
-					positions[1] = length * gradientColor.MiddleColor2Offset / 100;
-					colors[2] = colors[1];
-					colors[1] = gradientColor.MiddleColor2;
+					int position = positions[1];
+					positions[1] = positions[2];
+					positions[2] = position;
+					Color color = colors[1];
+					colors[1] = colors[2];
+					colors[2] = color;
 				}
 			}
 			positions[count] = length;
@@ -495,9 +497,9 @@ namespace Renvaren.Drawing.Imaging
 				using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
 				{
 					bytes = new byte[fs.Length];
-					int read = 0;
-					while (read < bytes.Length)
-						read += fs.Read(bytes, read, bytes.Length - read);
+					int read = 0, count;
+					while (read < bytes.Length && (count = fs.Read(bytes, read, bytes.Length - read)) > 0)
+						read += count;
 				}
 			}
 
