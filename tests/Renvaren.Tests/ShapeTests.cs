@@ -109,6 +109,33 @@ namespace Renvaren.Tests
 		}
 
 		[Fact]
+		public void DrawArc_WithAWidePen_DrawsASolidStrokeAsWideAsGdiPlusDoes()
+		{
+			foreach (float width in new[] { 3f, 5f })
+				using (Bitmap bmp = Pixels.Canvas(80, 80, Back))
+				using (Bitmap gdi = Pixels.Canvas(80, 80, Back))
+				using (Pen pen = new Pen(Color.Blue, width))
+				{
+					using (Graphics gr = Graphics.FromImage(bmp))
+						GraphicsEx.DrawArc(gr, pen, 10f, 10f, 60f, 60f, 0f, 360f);
+					using (Graphics gr = Graphics.FromImage(gdi))
+						gr.DrawArc(pen, 10f, 10f, 60f, 60f, 0f, 360f);
+
+					int holes = 0;
+					for (int y = 0; y < 80; y++)
+						for (int x = 0; x < 80; x++)
+						{
+							double fromCentre = Math.Sqrt((x + 0.5 - 40) * (x + 0.5 - 40) + (y + 0.5 - 40) * (y + 0.5 - 40));
+							if (Math.Abs(fromCentre - 30) <= width / 2 - 1 && !Pixels.Is(bmp, x, y, Color.Blue))
+								holes++;
+						}
+					Assert.Equal(0, holes);
+					int drawn = Pixels.Count(bmp, Pixels.Of(Color.Blue)), expected = Pixels.Count(gdi, Pixels.Of(Color.Blue));
+					Assert.True(Math.Abs(drawn - expected) <= expected / 20, drawn + " pixels, GDI+ draws " + expected);
+				}
+		}
+
+		[Fact]
 		public void FillPie_FillsItsSector()
 		{
 			using (Bitmap bmp = Pixels.Canvas(61, 61, Back))

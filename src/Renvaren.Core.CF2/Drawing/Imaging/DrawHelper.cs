@@ -77,7 +77,18 @@ namespace Renvaren.Drawing.Imaging
 				gr.FillPolygon(brush, points);
 			if (pen != null)
 			{
-				if (arc && !closeArcOrInverted)
+				if (arc && !closeArcOrInverted && pen.Width > 1)
+				{
+					// a wide pen's stroke is the ring between the arcs half its width outside and inside
+					float half = pen.Width / 2;
+					List<Point> ring = new List<Point>(ArcPiePoints(x - half, y - half, width + pen.Width, height + pen.Width, startAngle, sweepAngle, false));
+					Point[] inner = ArcPiePoints(x + half, y + half, width - pen.Width, height - pen.Width, startAngle, sweepAngle, false);
+					Array.Reverse(inner);
+					ring.AddRange(inner);
+					using (Brush stroke = new SolidBrush(pen.Color))
+						gr.FillPolygon(stroke, ring.ToArray());
+				}
+				else if (arc && !closeArcOrInverted)
 				{
 					for (int i = 1; i < points.Length; i++)
 						gr.DrawLine(pen, points[i - 1].X, points[i - 1].Y, points[i].X, points[i].Y);
