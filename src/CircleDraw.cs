@@ -195,7 +195,7 @@ namespace Renvaren.Drawing
 					int d = roundRadius - borderThickness;
 					CircleDrawCalculator h = CircleDrawCalculator.Empty; 
 					if(borderThickness > 1 && borderThickness < roundRadius)
-						h = CircleDrawCalculator.GetHelper(roundRadius - borderThickness + 1);
+						h = CircleDrawCalculator.GetHelper(roundRadius - borderThickness + (outBkgnd.IsEmpty ? 0 : 1)); // DrawRounds' ring is R - t inside, DrawAliasedRound's R - t + 1
 					paperRect = new Rectangle(r.Left + d, r.Top + d, r.Width - 2*d - 1, r.Height - 2*d - 1);
 
 					if(outBkgnd.IsEmpty)
@@ -217,20 +217,20 @@ namespace Renvaren.Drawing
 
 			CircleDrawCalculator h = CircleDrawCalculator.GetHelper(R);
 
-			for(int y = 0; y <= R; y++)
+			for(int y = 0; y <= R; y++) // rows counted from the centre
 			{
 				int x0 = h.P[y].x;
-				int y0 = R - y + 1; // lower part
-				int w = x0;
+				int y0 = R - y + 1; // upper part
+				int w = R - x0; // what the rounding cuts off
 				int h0 = 1;
 
 				//lower
-				regions[2].Exclude(new Rectangle(R - w, y0 - h0, w, h0));
-				regions[3].Exclude(new Rectangle(0, y0 - h0, w, h0));
+				regions[2].Exclude(new Rectangle(R - w, y - h0, w, h0));
+				regions[3].Exclude(new Rectangle(0, y - h0, w, h0));
 
 				//upper
-				regions[1].Exclude(new Rectangle(R - w, y - h0, w, h0));
-				regions[0].Exclude(new Rectangle(0, y - h0, w, h0));
+				regions[1].Exclude(new Rectangle(R - w, y0 - h0, w, h0));
+				regions[0].Exclude(new Rectangle(0, y0 - h0, w, h0));
 			}
 			return regions;
 		}

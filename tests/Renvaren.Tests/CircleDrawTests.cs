@@ -115,16 +115,35 @@ namespace Renvaren.Tests
 		}
 
 		[Fact]
-		public void CalculateClipRegions_LeaveOutTheRoundedPartOfEachCorner()
+		public void DrawBorder_KeepsTheBandAsThickAtTheCornersAsAlongTheEdges()
+		{
+			using (Bitmap bmp = Pixels.Canvas(80, 60, Back))
+			{
+				using (Graphics gr = Graphics.FromImage(bmp))
+					CircleDraw.DrawBorder(gr, new Rectangle(5, 5, 70, 50), 3, 10, Pen, Color.Empty, Color.Empty, RoundedCornerStyles.All, Rectangle.Empty);
+
+				// along every row and column, from either side, the first three pixels from the border on are the border's
+				int notches = 0;
+				for (int y = 5; y < 55; y++)
+					notches += Notches(bmp, new Point(0, y), new Size(1, 0)) + Notches(bmp, new Point(79, y), new Size(-1, 0));
+				for (int x = 5; x < 75; x++)
+					notches += Notches(bmp, new Point(x, 0), new Size(0, 1)) + Notches(bmp, new Point(x, 59), new Size(0, -1));
+				Assert.Equal(0, notches);
+			}
+		}
+
+		[Fact]
+		public void CalculateClipRegions_KeepEachCornersInsideAndLeaveOutWhatTheRoundingCutsOff()
 		{
 			Region[] regions = CircleDraw.CalculateClipRegions(10);
 
-			Point[] cutCorner = { new Point(0, 0), new Point(9, 0), new Point(9, 9), new Point(0, 9) };
+			// lt, rt, rb, lb: the top-left corner's points mirrored into each
 			for (int i = 0; i < 4; i++)
-			{
-				Assert.False(regions[i].IsVisible(cutCorner[i]));
-				Assert.True(regions[i].IsVisible(9 - cutCorner[i].X, 9 - cutCorner[i].Y));
-			}
+				foreach (Point p in new[] { new Point(0, 0), new Point(2, 2), new Point(4, 4), new Point(9, 1), new Point(9, 9) })
+				{
+					Point mirrored = new Point(i == 1 || i == 2 ? 9 - p.X : p.X, i >= 2 ? 9 - p.Y : p.Y);
+					Assert.True(regions[i].IsVisible(mirrored) == p.X + p.Y > 4, i + ": " + mirrored);
+				}
 		}
 
 		[Fact]
@@ -150,6 +169,17 @@ namespace Renvaren.Tests
 
 				Assert.Equal(0, Pixels.Count(bmp, Pixels.NotOf(Back)));
 			}
+		}
+
+		// how many of the three pixels from the first of the pen's colour met on the way are not of it
+		static int Notches(Bitmap bmp, Point from, Size step)
+		{
+			while (!Pixels.Is(bmp, from.X, from.Y, Pen))
+				from += step;
+			int notches = 0;
+			for (int i = 0; i < 3; i++, from += step)
+				notches += Pixels.Is(bmp, from.X, from.Y, Pen) ? 0 : 1;
+			return notches;
 		}
 
 		// whether a 4-connected walk over unpainted pixels leads from one point to the other
