@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using Renvaren.Drawing;
 using Xunit;
@@ -31,26 +32,46 @@ namespace Renvaren.Tests
 		}
 
 		[Fact]
-		public void DrawGradient_PutsAMiddleColourAtItsOffset_AndPortionsDrawTheSamePixelsAsTheWhole()
+		public void DrawGradient_PutsAMiddleColourAtItsOffset_AndPartsDrawTheSamePixelsAsTheWhole()
 		{
-			GradientColor gradient = new GradientColor(FillDirection.Horizontal)
+			GradientColor one = new GradientColor(FillDirection.Horizontal)
 			{
 				StartColor = Color.Red, EndColor = Color.Blue, MiddleColor1 = Color.Lime, MiddleColor1Offset = 30
 			};
-			using (Bitmap whole = new Bitmap(100, 10))
-			using (Bitmap halves = new Bitmap(100, 10))
+			GradientColor two = new GradientColor(FillDirection.Vertical)
+			{
+				StartColor = Color.Black, EndColor = Color.Blue, MiddleColor1 = Color.Red, MiddleColor1Offset = 25,
+				MiddleColor2 = Color.Yellow, MiddleColor2Offset = 75
+			};
+
+			// parts that end and start at a middle colour, and one split between them
+			AssertPartsDrawTheWhole(one, 30, 50);
+			AssertPartsDrawTheWhole(two, 25, 75);
+		}
+
+		static void AssertPartsDrawTheWhole(GradientColor gradient, params int[] splits)
+		{
+			bool horizontal = gradient.FillDirection == FillDirection.Horizontal;
+			Rectangle srcRect = horizontal ? new Rectangle(0, 0, 100, 10) : new Rectangle(0, 0, 10, 100);
+			using (Bitmap whole = new Bitmap(srcRect.Width, srcRect.Height))
+			using (Bitmap parts = new Bitmap(srcRect.Width, srcRect.Height))
 			{
 				using (Graphics gr = Graphics.FromImage(whole))
-					GraphicsEx.DrawGradient(gr, gradient, new Rectangle(0, 0, 100, 10));
-				using (Graphics gr = Graphics.FromImage(halves))
+					GraphicsEx.DrawGradient(gr, gradient, srcRect);
+				using (Graphics gr = Graphics.FromImage(parts))
 				{
-					GraphicsEx.DrawGradient(gr, gradient, new Rectangle(0, 0, 50, 10), new Rectangle(0, 0, 100, 10));
-					GraphicsEx.DrawGradient(gr, gradient, new Rectangle(50, 0, 50, 10), new Rectangle(0, 0, 100, 10));
+					int from = 0;
+					foreach (int to in new List<int>(splits) { 100 })
+					{
+						GraphicsEx.DrawGradient(gr, gradient, horizontal ? new Rectangle(from, 0, to - from, 10) : new Rectangle(0, from, 10, to - from), srcRect);
+						from = to;
+					}
 				}
 
-				Assert.Equal(Color.Lime.ToArgb(), whole.GetPixel(30, 5).ToArgb());
-				for (int x = 0; x < 100; x++)
-					Assert.True(Pixels.Near(halves.GetPixel(x, 5), whole.GetPixel(x, 5), 1), x + ": " + halves.GetPixel(x, 5) + " " + whole.GetPixel(x, 5));
+				Func<Bitmap, int, Color> at = (bmp, i) => horizontal ? bmp.GetPixel(i, 5) : bmp.GetPixel(5, i);
+				Assert.Equal(gradient.MiddleColor1.ToArgb(), at(whole, splits[0]).ToArgb());
+				for (int i = 0; i < 100; i++)
+					Assert.True(Pixels.Near(at(parts, i), at(whole, i), 1), i + ": " + at(parts, i) + " " + at(whole, i));
 			}
 		}
 

@@ -435,12 +435,12 @@ namespace Renvaren.Drawing
 			// calculate the new start color
 			Color startColor = gradientColor.StartColor;
 			int cx1 = srcX;	// new start color segment
-			if (middleOffset2 >= 0 && x1 > middleOffset2)
+			if (middleOffset2 >= 0 && x1 >= middleOffset2)
 			{
 				startColor = mc2;
 				cx1 += middleOffset2;
 			}
-			else if (middleOffset1 >= 0 && x1 > middleOffset1)
+			else if (middleOffset1 >= 0 && x1 >= middleOffset1)
 			{
 				startColor = mc1;
 				cx1 += middleOffset1;
@@ -477,12 +477,12 @@ namespace Renvaren.Drawing
 			}
 			endColor = gradientColor.EndColor;
 			ex2 = cx1 - srcX;
-			if (x2 < middleOffset1)
+			if (x2 <= middleOffset1)
 			{
 				endColor = mc1;
 				ex2 = middleOffset1;
 			}
-			else if (x2 < middleOffset2)
+			else if (x2 <= middleOffset2)
 			{
 				endColor = mc2;
 				ex2 = middleOffset2 - ex2;
