@@ -65,9 +65,36 @@ namespace Renvaren.Tests
 			{
 				Assert.Equal(new Size(16, 12), bmp.Size);
 				Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(10, 8).ToArgb());
+				Assert.True(BitmapEx.HasAlphaChannel(bmp));
 			}
 			using (Bitmap bmp = BitmapEx.FromArray(File.ReadAllBytes(m_png), new SizeF(0.5f, 1)))
 				Assert.Equal(new Size(4, 6), bmp.Size);
+		}
+
+		[Fact]
+		public void ScaleFactor_KeepsAnImageWithoutAlphaOpaqueToItsEdgesInItsOwnColours()
+		{
+			string opaque = Path.Combine(m_folder, "opaque.png");
+			using (Bitmap bmp = new Bitmap(9, 6, PixelFormat.Format24bppRgb))
+			{
+				using (Graphics gr = Graphics.FromImage(bmp))
+				{
+					gr.Clear(Color.Green);
+					gr.FillRectangle(Brushes.Navy, 5, 0, 4, 6);
+				}
+				bmp.Save(opaque, ImageFormat.Png);
+			}
+
+			using (Bitmap bmp = BitmapEx.FromFile(opaque, new SizeF(2, 2)))
+			{
+				Assert.Equal(new Size(18, 12), bmp.Size);
+				Assert.False(BitmapEx.HasAlphaChannel(bmp));
+				for (int y = 0; y < 12; y++)
+					foreach (int x in new[] { 0, 17 })
+						Assert.Equal((x == 0 ? Color.Green : Color.Navy).ToArgb(), bmp.GetPixel(x, y).ToArgb());
+				for (int x = 0; x < 18; x++)
+					Assert.Equal(255, bmp.GetPixel(x, 0).A);
+			}
 		}
 
 		[Fact]

@@ -68,6 +68,7 @@ namespace Renvaren.Tests
 			File(Path.Combine("content", "icon." + m_dpi + "x" + m_dpi + ".png"), 10, 10, Color.Red);
 			File(Path.Combine("content", "icon." + 3 * m_dpi + "x" + 3 * m_dpi + ".png"), 30, 30, Color.Blue);
 			File(Path.Combine("content", "large." + 2 * m_dpi + "x" + 2 * m_dpi + ".png"), 20, 8, Color.Blue);
+			File(Path.Combine("content", "small." + m_dpi / 2 + "x" + m_dpi / 2 + ".png"), 5, 2, Color.Blue);
 			File(Path.Combine("content", "plain.png"), 7, 3, Color.Green);
 			File(Path.Combine("content", "sub", "arrow." + m_dpi + "x" + m_dpi + ".png"), 4, 4, Color.Red);
 
@@ -77,6 +78,9 @@ namespace Renvaren.Tests
 				Assert.Equal(new Size(10, 10), icon.Size);
 				Assert.Equal(Color.Red.ToArgb(), icon.GetPixel(5, 5).ToArgb());
 				Assert.Equal(new Size(10, 4), images.GetImage("large").Size);
+				Bitmap small = images.GetImage("small");
+				Assert.Equal(new Size(10, 4), small.Size);
+				Assert.Equal(Color.Blue.ToArgb(), small.GetPixel(0, 0).ToArgb());
 				Assert.Equal(new Size(7, 3), images.GetImage("plain").Size);
 				Assert.Equal(new Size(4, 4), images.GetImage("sub.arrow").Size);
 				Assert.True(images.ContainsImage("sub.arrow"));

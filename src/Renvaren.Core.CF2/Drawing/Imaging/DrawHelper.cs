@@ -534,12 +534,25 @@ namespace Renvaren.Drawing.Imaging
 			if (scaleFactor == SizeF.Empty)
 				return image;
 
+			// the image with its edges repeated around it, so that scaling blends the edges with themselves and not with the transparent outside
+			int width = image.Width, height = image.Height;
 			using (image)
+			using (Bitmap padded = new Bitmap(width + 2, height + 2, (PixelFormat)PixelFormatEx.Format32bppArgb))
 			{
-				Bitmap scaled = new Bitmap((int)(image.Width * scaleFactor.Width), (int)(image.Height * scaleFactor.Height), (PixelFormat)PixelFormatEx.Format32bppArgb);
+				using (Graphics gr = Graphics.FromImage(padded))
+				{
+					for (int i = 0; i < 9; i++)
+					{
+						int column = i % 3, row = i / 3;
+						Rectangle part = new Rectangle(column == 2 ? width - 1 : 0, row == 2 ? height - 1 : 0, column == 1 ? width : 1, row == 1 ? height : 1);
+						gr.DrawImage(image, new Rectangle(column == 2 ? width + 1 : column, row == 2 ? height + 1 : row, part.Width, part.Height), part, GraphicsUnit.Pixel);
+					}
+				}
+				Bitmap scaled = new Bitmap((int)(width * scaleFactor.Width), (int)(height * scaleFactor.Height),
+					(PixelFormat)(BitmapEx.HasAlphaChannel(image) ? PixelFormatEx.Format32bppArgb : PixelFormatEx.Format32bppRgb));
 				using (Graphics gr = Graphics.FromImage(scaled))
 				{
-					gr.DrawImage(image, new Rectangle(0, 0, scaled.Width, scaled.Height), new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
+					gr.DrawImage(padded, new Rectangle(0, 0, scaled.Width, scaled.Height), new Rectangle(1, 1, width, height), GraphicsUnit.Pixel);
 				}
 				return scaled;
 			}
