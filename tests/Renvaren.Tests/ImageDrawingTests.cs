@@ -106,6 +106,27 @@ namespace Renvaren.Tests
 		}
 
 		[Fact]
+		public void DrawImage_WithARepeatBlockAndAColourKey_LetsTheBackgroundThroughTheKeyedMiddle()
+		{
+			// a 9x9 image: a 3-pixel green frame around a purple middle
+			using (Bitmap image = Pixels.Canvas(9, 9, Color.Green))
+			using (Bitmap bmp = Pixels.Canvas(30, 20, Back))
+			using (ImageAttributes attributes = new ImageAttributes())
+			{
+				using (Graphics gr = Graphics.FromImage(image))
+					gr.FillRectangle(Brushes.Purple, 3, 3, 3, 3);
+				attributes.SetColorKey(Color.Purple, Color.Purple);
+				Rectangle dest = new Rectangle(0, 0, 30, 20);
+				using (Graphics gr = Graphics.FromImage(bmp))
+					GraphicsEx.DrawImage(gr, image, dest, dest, new Size(1, 1), new Point(4, 4), attributes);
+
+				Assert.Equal(Rectangle.FromLTRB(3, 3, 27, 17), Pixels.Bounds(bmp, Pixels.Of(Back)));
+				Assert.Equal(24 * 14, Pixels.Count(bmp, Pixels.Of(Back)));
+				Assert.Equal(30 * 20 - 24 * 14, Pixels.Count(bmp, Pixels.Of(Color.Green)));
+			}
+		}
+
+		[Fact]
 		public void BlendRectangle_BlendsTheColourOverThePixels()
 		{
 			using (Bitmap bmp = Pixels.Canvas(10, 10, Color.White))

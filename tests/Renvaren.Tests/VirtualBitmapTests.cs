@@ -135,6 +135,21 @@ namespace Renvaren.Tests
 		}
 
 		[Fact]
+		public void AnImageDrawnIntoA32BitVirtualBitmap_LandsInItsRectangleBlendedByItsAlpha()
+		{
+			using (Bitmap image = Row(Color.Red, Color.FromArgb(128, Color.Red)))
+			using (VirtualBitmap bmp = new VirtualBitmap(5, 1))
+			{
+				bmp.BlendRect(new Rectangle(0, 0, 5, 1), Color.White);
+				GraphicsEx.DrawImageEx(bmp, image, new Rectangle(1, 0, 2, 1), new Rectangle(0, 0, 2, 1), null);
+
+				Assert.Equal(new[] { 0xFFFFFF, 0xFF0000 }, new[] { Pixel32(bmp, 0, 0), Pixel32(bmp, 1, 0) });
+				Assert.True(Pixels.Near(Color.FromArgb(Pixel32(bmp, 2, 0)), Color.FromArgb(0, 255, 127, 127), 2), Pixel32(bmp, 2, 0).ToString("X6"));
+				Assert.Equal(new[] { 0xFFFFFF, 0xFFFFFF }, new[] { Pixel32(bmp, 3, 0), Pixel32(bmp, 4, 0) });
+			}
+		}
+
+		[Fact]
 		public void Dispose_FreesTheBitmapAndRaisesDisposed()
 		{
 			VirtualBitmap bmp = new VirtualBitmap(4, 4);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace Renvaren.Drawing.Imaging
@@ -284,7 +285,7 @@ namespace Renvaren.Drawing.Imaging
 		}
 
 		/// <summary>
-		/// Blends the source part of the image into the destination rectangle of the 16-bit VirtualBitmap.
+		/// Blends the source part of the image into the destination rectangle of the VirtualBitmap.
 		/// </summary>
 		/// <param name="dstImage">The VirtualBitmap to draw.</param>
 		/// <param name="image">The image to draw.</param>
@@ -293,6 +294,17 @@ namespace Renvaren.Drawing.Imaging
 		/// <param name="imageAttr">The image attributes.</param>
 		public static void DrawImage(VirtualBitmap dstImage, Image image, Rectangle destRect, Rectangle srcRect, ImageAttributes imageAttr)
 		{
+			if (dstImage.PixelFormat == PixelFormat.Format32bppRgb)
+			{
+				// GDI+ draws into the 32-bit pixels through a Bitmap over them, which Windows CE (whose VirtualBitmaps are 16-bit) can't make
+				ConstructorInfo overPixels = typeof(Bitmap).GetConstructor(new Type[] { typeof(int), typeof(int), typeof(int), typeof(PixelFormat), typeof(IntPtr) });
+				using (Bitmap pixels = (Bitmap)overPixels.Invoke(new object[] { dstImage.Width, dstImage.Height, dstImage.Stride, dstImage.PixelFormat, dstImage.Scan0 }))
+				using (Graphics gr = Graphics.FromImage(pixels))
+				{
+					DrawImage(gr, image, destRect, srcRect, imageAttr);
+				}
+				return;
+			}
 			Bitmap bmp = (Bitmap)image;
 			BitmapData srcBD = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadOnly, (PixelFormat)PixelFormatEx.Format32bppArgb);
 			try

@@ -31,7 +31,15 @@ namespace Renvaren.Drawing.Imaging
 
 		public void Fill(Rectangle r, int imgX, int imgY)
 		{
-			Fill(r, ((Bitmap)m_image).GetPixel(imgX, imgY));
+			// the pixel's colour over the rectangle, drawn through the image attributes as the rest of the image is
+			using (Bitmap fill = new Bitmap(r.Width, r.Height))
+			{
+				using (Graphics gr = Graphics.FromImage(fill))
+				{
+					gr.Clear(((Bitmap)m_image).GetPixel(imgX, imgY));
+				}
+				m_graphics.DrawImage(fill, r, 0, 0, r.Width, r.Height, GraphicsUnit.Pixel, m_imageAttr);
+			}
 		}
 
 		public void Fill(Rectangle r, Color col)
