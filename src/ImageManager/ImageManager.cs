@@ -553,8 +553,6 @@ namespace Renvaren.ImageManager
 
 		private string SaveBase64ImageData(string folder, string name, XmlTextReader reader, Size dpi)
 		{
-			int index = 0;
-
 			// the image name becomes a file name inside the folder
 			if (name.IndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar, ':' }) >= 0)
 			{
@@ -572,17 +570,12 @@ namespace Renvaren.ImageManager
 			{
 				using (FileStream fs = File.Open(fileName, FileMode.Create))
 				{
-					byte[] bytes = new byte[8000];
+					byte[] bytes = null;
 					try
 					{
-						using (MemoryStream msDecoded = new MemoryStream())
-						{
-							while ((index = reader.ReadBase64(bytes, 0, 8000)) > 0)
-							{
-								fs.Write(bytes, 0, index);
-							}
-							msDecoded.Position = 0;
-						}
+						// ReadString leaves the reader on the element's end, where ReadXml goes on; ReadBase64 doesn't stop there on every reader
+						bytes = Convert.FromBase64String(reader.ReadString());
+						fs.Write(bytes, 0, bytes.Length);
 					}
 					catch { }
 					finally

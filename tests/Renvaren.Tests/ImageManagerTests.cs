@@ -153,25 +153,31 @@ namespace Renvaren.Tests
 		}
 
 		[Fact]
-		public void ReadXml_OfAnImageHoldingBase64Png_StoresTheFileAndMapsIt()
+		public void ReadXml_OfAThemeWithBase64Pngs_StoresEachInItsOwnFileAndMapsItAndTheImagesAfterThem()
 		{
-			string name = "inline" + Guid.NewGuid().ToString("N");
-			string xml = "<ImageManager><Image Name=\"" + name + "\" Dpi=\"" + m_dpi + "," + m_dpi + "\">" +
-				Convert.ToBase64String(Png(5, 2, Color.Green)) + "</Image></ImageManager>";
+			string[] names = { "inline" + Guid.NewGuid().ToString("N"), "inline" + Guid.NewGuid().ToString("N") };
+			string dpi = "\" Dpi=\"" + m_dpi + "," + m_dpi + "\">";
+			string xml = "<Theme><Image Name=\"" + names[0] + dpi + Convert.ToBase64String(Png(5, 2, Color.Green)) + "</Image>" +
+				"<Image Name=\"" + names[1] + dpi + Convert.ToBase64String(Png(3, 4, Color.Blue)) + "</Image>" +
+				"<Image Name=\"file\" Source=\"" + File("file.png", 2, 2, Color.Red) + "\"/></Theme>";
 
 			using (ImageManager.ImageManager images = new ImageManager.ImageManager())
 			{
 				images.ReadXml(new XmlTextReader(new StringReader(xml)));
 
-				Assert.True(images.ContainsImage(name));
-				Bitmap image = images.GetImage(name);
-				Assert.Equal(new Size(5, 2), image.Size);
-				Assert.Equal(Color.Green.ToArgb(), image.GetPixel(4, 1).ToArgb());
-				image.Dispose();
+				Assert.True(images.ContainsImage(names[0]));
+				Assert.Equal(new Size(5, 2), images.GetImage(names[0]).Size);
+				Assert.Equal(Color.Green.ToArgb(), images.GetImage(names[0]).GetPixel(4, 1).ToArgb());
+				Assert.Equal(new Size(3, 4), images.GetImage(names[1]).Size);
+				Assert.Equal(Color.Blue.ToArgb(), images.GetImage(names[1]).GetPixel(2, 3).ToArgb());
+				Assert.Equal(Color.Red.ToArgb(), images.GetImage("file").GetPixel(1, 1).ToArgb());
 			}
-			string stored = Path.Combine(Path.GetDirectoryName(typeof(GraphicsEx).Assembly.Location), "Theme", name + "." + m_dpi + "x" + m_dpi + ".png");
-			Assert.True(System.IO.File.Exists(stored));
-			System.IO.File.Delete(stored);
+			foreach (string name in names)
+			{
+				string stored = Path.Combine(Path.GetDirectoryName(typeof(GraphicsEx).Assembly.Location), "Theme", name + "." + m_dpi + "x" + m_dpi + ".png");
+				Assert.True(System.IO.File.Exists(stored));
+				System.IO.File.Delete(stored);
+			}
 		}
 	}
 }
