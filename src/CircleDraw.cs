@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
+using Renvaren.Drawing.Imaging;
 namespace Renvaren.Drawing
 {
 	public static class CircleDraw
@@ -280,9 +281,9 @@ namespace Renvaren.Drawing
 
 			int size = radius + 1;
            
-			Bitmap ret = new Bitmap(size, size, PixelFormat.Format32bppRgb);
+			Bitmap ret = new Bitmap(size, size, (PixelFormat)PixelFormatID.PixelFormat32bppPARGB);
 
-			BitmapData bd = ret.LockBits(new Rectangle(0, 0, size, size), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+			BitmapData bd = ret.LockBits(new Rectangle(0, 0, size, size), ImageLockMode.WriteOnly, (PixelFormat)PixelFormatID.PixelFormat32bppPARGB);
 			try 
 			{
 				int stride = bd.Stride/4;

@@ -153,7 +153,10 @@ namespace Renvaren.Tests
 			{
 				Assert.Equal(new Size(11, 11), bmp.Size);
 				Assert.True(Pixels.Is(bmp, 10, 10, Pen));
-				Assert.True(Pixels.Is(bmp, 0, 0, Color.Black));
+				// outside the rounding it is transparent, and the anti-aliased edge is the border's colour, partly transparent
+				Assert.Equal(0, bmp.GetPixel(0, 0).ToArgb());
+				Assert.InRange(bmp.GetPixel(10, 0).A, 1, 254);
+				Assert.Equal(255, bmp.GetPixel(10, 0).B);
 				Assert.True(Pixels.Is(bmp, 10, 1, Color.Blue));
 				Assert.True(Pixels.Is(bmp, 1, 10, Color.Blue));
 			}
