@@ -17,7 +17,11 @@ namespace Renvaren.Tests
 				Assert.Equal(color.ToArgb(), new ColorHSL(color).ToColor().ToArgb());
 				Assert.Equal(color.ToArgb(), ColorHSV.FromColor(color).ToColor().ToArgb());
 			}
-			Assert.Equal(Color.Gray.ToArgb(), ColorHSL.FormColor(Color.Gray).ToColor().ToArgb());
+			foreach (Color grey in new[] { Color.Black, Color.Gray, Color.White })
+			{
+				Assert.Equal(grey.ToArgb(), ColorHSL.FormColor(grey).ToColor().ToArgb());
+				Assert.Equal(grey.ToArgb(), ColorHSV.FromColor(grey).ToColor().ToArgb());
+			}
 		}
 
 		[Fact]
@@ -58,6 +62,8 @@ namespace Renvaren.Tests
 			Assert.False(new ColorHSL(Color.Red).Equals(Color.Red));
 			Assert.True(new ColorHSV(Color.Lime) == new ColorHSV(120, 1, 1));
 			Assert.True(new ColorHSV(Color.Lime) != new ColorHSV(120, 1, 0.5));
+			Assert.True(new ColorHSV(Color.Gray) == new ColorHSV(Color.Gray));
+			Assert.True(new ColorHSV(Color.Black) == new ColorHSV(Color.Black));
 			Assert.False(new ColorHSV(Color.Lime).Equals(new ColorHSL(Color.Lime)));
 		}
 	}

@@ -210,7 +210,7 @@ namespace Renvaren.Drawing
 						break;
 				}
 			}
-			return Color.Empty;
+			return m_a > 0 ? Color.Empty : Color.FromArgb(0, 0, 0);
 		}
 
 		/// <summary>

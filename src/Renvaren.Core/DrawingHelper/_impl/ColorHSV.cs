@@ -45,6 +45,14 @@ namespace Renvaren.Drawing
 				// r = g = b = 0			// s = 0, v is undefined
 				m_s = 0d;
 				m_h = -1d;
+				return;
+			}
+
+			if (delta == 0)
+			{
+				// r = g = b: a grey has no hue
+				m_h = 0d;
+				return;
 			}
 
 			if (r >= max)                           // > is bogus, just keeps compilor happy
@@ -88,7 +96,7 @@ namespace Renvaren.Drawing
 		public static Color ToColor(double hue, double saturation, double value)
 		{
 			if (saturation <= 0)
-				return Color.Empty;
+				return Color.FromArgb((Byte)(value * 255d), (Byte)(value * 255d), (Byte)(value * 255d));
 			value *= 255d;
 			double hh = hue >= 360d ? 0d : hue / 60d;
 			double p, q, t, f;
