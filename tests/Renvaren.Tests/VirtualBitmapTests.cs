@@ -50,11 +50,14 @@ namespace Renvaren.Tests
 			{
 				bmp32.BlendRect(new Rectangle(2, 2, 4, 4), Color.FromArgb(128, 255, 0, 0));
 				bmp16.BlendRect(new Rectangle(2, 2, 4, 4), Color.FromArgb(128, 255, 0, 0));
+				bmp16.BlendRect(new Rectangle(-2, 6, 12, 1), Color.Red);
 
 				Assert.Equal(0x800000, Pixel32(bmp32, 3, 3));
 				Assert.Equal(0, Pixel32(bmp32, 6, 6));
 				Assert.Equal(0x8000, Pixel16(bmp16, 3, 3));
 				Assert.Equal(0, Pixel16(bmp16, 1, 3));
+				// a rectangle over both edges blends its own row only
+				Assert.Equal(new[] { 0, 0xF800, 0xF800, 0 }, new[] { Pixel16(bmp16, 7, 5), Pixel16(bmp16, 0, 6), Pixel16(bmp16, 7, 6), Pixel16(bmp16, 0, 7) });
 			}
 		}
 
@@ -65,8 +68,11 @@ namespace Renvaren.Tests
 			using (Bitmap row = Row(Color.Red, Color.Lime, Color.Blue, Color.Black))
 			using (VirtualBitmap bmp32 = new VirtualBitmap(6, 2, PixelFormat.Format32bppRgb))
 			using (VirtualBitmap bmp16 = new VirtualBitmap(6, 2, PixelFormat.Format16bppRgb565))
+			using (VirtualBitmap narrow = new VirtualBitmap(2, 2, PixelFormat.Format32bppRgb))
 			{
 				bmp32.BlendRect(new Rectangle(0, 0, 6, 2), Color.White);
+				narrow.BlendRect(new Rectangle(0, 0, 2, 2), Color.White);
+				narrow.BlendRect(new Rectangle(-1, 0, 4, 1), row, 0, 0, VirtualBitmap.BlendMirroring.None);
 				bmp32.BlendRect(0, 0, 4, 1, row, 0, 0, VirtualBitmap.BlendMirroring.None);
 				bmp32.BlendRect(new Rectangle(-1, 1, 4, 1), row, 0, 0, VirtualBitmap.BlendMirroring.Horizontal);
 				bmp16.BlendRect(4, 0, 4, 1, row, 0, 0, VirtualBitmap.BlendMirroring.None);
@@ -74,6 +80,8 @@ namespace Renvaren.Tests
 				Assert.Equal(new[] { 0xFF0000, 0x00FF00, 0x0000FF, 0 }, new[] { Pixel32(bmp32, 0, 0), Pixel32(bmp32, 1, 0), Pixel32(bmp32, 2, 0), Pixel32(bmp32, 3, 0) });
 				Assert.Equal(new[] { 0x0000FF, 0x00FF00, 0xFF0000, 0xFFFFFF }, new[] { Pixel32(bmp32, 0, 1), Pixel32(bmp32, 1, 1), Pixel32(bmp32, 2, 1), Pixel32(bmp32, 3, 1) });
 				Assert.Equal(new[] { 0, 0xF800, 0x07E0 }, new[] { Pixel16(bmp16, 3, 0), Pixel16(bmp16, 4, 0), Pixel16(bmp16, 5, 0) });
+				// a rectangle over both edges keeps to its row
+				Assert.Equal(new[] { 0x00FF00, 0x0000FF, 0xFFFFFF }, new[] { Pixel32(narrow, 0, 0), Pixel32(narrow, 1, 0), Pixel32(narrow, 0, 1) });
 			}
 		}
 

@@ -369,6 +369,12 @@ namespace Renvaren.Drawing {
             if (m_pixelFormat != PixelFormat.Format16bppRgb565 && m_pixelFormat != PixelFormat.Format32bppRgb)
                 return;
 
+            // fit into target
+            if (xPos < 0) { width += xPos; xPos = 0; }
+            if (yPos < 0) { height += yPos; yPos = 0; }
+            if (xPos + width > m_width) width = m_width - xPos;
+            if (yPos + height > m_height) height = m_height - yPos;
+
             bool f565 = m_pixelFormat == PixelFormat.Format16bppRgb565;
             int stride = Stride / (f565 ? 2 : 4);
 
@@ -437,14 +443,16 @@ namespace Renvaren.Drawing {
             if (dstX < 0) {
                 int diff = -dstX; dstX = 0;
                 w -= diff; srcX += diff;
-            } else if (dstX + w > m_width) {
+            }
+            if (dstX + w > m_width) {
                 int diff = (dstX + w - m_width);
                 w -= diff;
             }
             if (dstY < 0) {
                 int diff = -dstY; dstY = 0;
                 h -= diff; srcY += diff;
-            } else if (dstY + h > m_height) {
+            }
+            if (dstY + h > m_height) {
                 int diff = (dstY + h - m_height);
                 h -= diff;
             }
@@ -518,13 +526,15 @@ namespace Renvaren.Drawing {
             if (dstX < 0) {
                 int diff = -dstX; dstX = 0;
                 w -= diff; srcX += diff;
-            } else if (dstX + w > m_width) {
+            }
+            if (dstX + w > m_width) {
                 w -= (dstX + w - m_width);
             }
             if (dstY < 0) {
                 int diff = -dstY; dstY = 0;
                 h -= diff; srcY += diff;
-            } else if (dstY + h > m_height) {
+            }
+            if (dstY + h > m_height) {
                 h -= (dstY + h - m_height);
             }
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height),
