@@ -376,7 +376,7 @@ namespace Renvaren.ImageManager
 
 			foreach (string file in files)
 			{
-				string fileName = GetImageName(file);
+				string fileName = Path.ChangeExtension(file, null);
 				string imageName = GetImageName(fileName);
 				imageName = imageName.Remove(0, m_imageManagerPath.Length + 1);
 				imageName = imageName.Replace(Path.DirectorySeparatorChar, '.').Replace(Path.AltDirectorySeparatorChar, '.');
@@ -458,14 +458,22 @@ namespace Renvaren.ImageManager
 			if (dpi.Length != 2)
 				return Size.Empty;
 
-			return new Size(Convert.ToInt32(dpi[0]), Convert.ToInt32(dpi[1]));
+			try
+			{
+				return new Size(Convert.ToInt32(dpi[0]), Convert.ToInt32(dpi[1]));
+			}
+			catch (FormatException)
+			{
+				// no dpi postfix, only an x in the name
+				return Size.Empty;
+			}
 		}
 
 		private static string GetImageName(string resourceName)
 		{
 			// image name should not contain dpi
 			int index = resourceName.LastIndexOf('.');
-			if (index < 0)
+			if (index < 0 || GetImageDpi(resourceName).IsEmpty)
 				return resourceName;
 
 			return resourceName.Substring(0, index);
@@ -524,7 +532,7 @@ namespace Renvaren.ImageManager
 							AddImage(imageName, imageDpi, imagePath, type);
 						else
 						{
-							XmlTextReader textReader = reader as XmlTextReader;
+							XmlReader textReader = reader;
 							if (textReader != null)
 							{
 								if (folder == null)
@@ -551,7 +559,7 @@ namespace Renvaren.ImageManager
 			}
 		}
 
-		private string SaveBase64ImageData(string folder, string name, XmlTextReader reader, Size dpi)
+		private string SaveBase64ImageData(string folder, string name, XmlReader reader, Size dpi)
 		{
 			// the image name becomes a file name inside the folder
 			if (name.IndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar, ':' }) >= 0)

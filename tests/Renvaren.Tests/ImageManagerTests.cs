@@ -55,6 +55,7 @@ namespace Renvaren.Tests
 			module.DefineManifestResource("Theme.Icons.arrow." + m_dpi + "x" + m_dpi + ".png", new MemoryStream(Png(5, 5, Color.Red)), ResourceAttributes.Public);
 			module.DefineManifestResource("Theme.Icons.arrow." + 2 * m_dpi + "x" + 2 * m_dpi + ".png", new MemoryStream(Png(10, 10, Color.Blue)), ResourceAttributes.Public);
 			module.DefineManifestResource("Other.stop." + m_dpi + "x" + m_dpi + ".png", new MemoryStream(Png(5, 5, Color.Red)), ResourceAttributes.Public);
+			module.DefineManifestResource("Theme.Icons.box.png", new MemoryStream(Png(3, 3, Color.Red)), ResourceAttributes.Public);
 			IResourceWriter resources = module.DefineResource("Theme.Strings.resources", "images");
 			resources.AddResource("logo", Png(6, 4, Color.Green));
 			resources.AddResource("badge." + 2 * m_dpi + "x" + 2 * m_dpi, Png(8, 8, Color.Green));
@@ -70,6 +71,7 @@ namespace Renvaren.Tests
 			File(Path.Combine("content", "large." + 2 * m_dpi + "x" + 2 * m_dpi + ".png"), 20, 8, Color.Blue);
 			File(Path.Combine("content", "small." + m_dpi / 2 + "x" + m_dpi / 2 + ".png"), 5, 2, Color.Blue);
 			File(Path.Combine("content", "plain.png"), 7, 3, Color.Green);
+			File(Path.Combine("content", "tool.box.png"), 3, 3, Color.Green);
 			File(Path.Combine("content", "sub", "arrow." + m_dpi + "x" + m_dpi + ".png"), 4, 4, Color.Red);
 
 			using (ImageManager.ImageManager images = new ImageManager.ImageManager(GetType(), ImageManagerType.Content, Path.Combine(m_folder, "content")))
@@ -82,6 +84,7 @@ namespace Renvaren.Tests
 				Assert.Equal(new Size(10, 4), small.Size);
 				Assert.Equal(Color.Blue.ToArgb(), small.GetPixel(0, 0).ToArgb());
 				Assert.Equal(new Size(7, 3), images.GetImage("plain").Size);
+				Assert.Equal(new Size(3, 3), images.GetImage("tool.box").Size);
 				Assert.Equal(new Size(4, 4), images.GetImage("sub.arrow").Size);
 				Assert.True(images.ContainsImage("sub.arrow"));
 				Assert.False(images.ContainsImage("arrow"));
@@ -99,6 +102,7 @@ namespace Renvaren.Tests
 				Assert.Equal(Color.Red.ToArgb(), embedded.GetImage("arrow").GetPixel(2, 2).ToArgb());
 				Assert.Equal(new Size(5, 5), embedded.GetImage("arrow").Size);
 				Assert.False(embedded.ContainsImage("stop"));
+				Assert.Equal(new Size(3, 3), embedded.GetImage("box").Size);
 			}
 			using (ImageManager.ImageManager resx = new ImageManager.ImageManager("Theme.Strings", assembly))
 			{
@@ -163,7 +167,7 @@ namespace Renvaren.Tests
 
 			using (ImageManager.ImageManager images = new ImageManager.ImageManager())
 			{
-				images.ReadXml(new XmlTextReader(new StringReader(xml)));
+				images.ReadXml(XmlReader.Create(new StringReader(xml)));
 
 				Assert.True(images.ContainsImage(names[0]));
 				Assert.Equal(new Size(5, 2), images.GetImage(names[0]).Size);
