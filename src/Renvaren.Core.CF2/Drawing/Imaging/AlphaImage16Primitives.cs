@@ -30,6 +30,24 @@ namespace Renvaren.Drawing.Imaging
 			int width = r.Width;
 			int height = r.Height;
 
+			// clip to the destination
+			if (dstX < 0)
+			{
+				r.X -= dstX;
+				width += dstX;
+				dstX = 0;
+			}
+			if (dstY < 0)
+			{
+				r.Y -= dstY;
+				height += dstY;
+				dstY = 0;
+			}
+			if (dstX + width > m_dstBmp.Width)
+				width = m_dstBmp.Width - dstX;
+			if (dstY + height > m_dstBmp.Height)
+				height = m_dstBmp.Height - dstY;
+
 			pSrc += r.X + r.Y * srcStride;
 			pDst += dstX + dstY * dstStride;
 
@@ -61,9 +79,13 @@ namespace Renvaren.Drawing.Imaging
 				uint srcX = 0;
 				for (int x = 0; x < destRect.Width; x++)
 				{
-					uint pixel = pRow[srcX >> 16];
-					uint dest = pDst[x];
-					pDst[x] = AlphaImage32Primitives.MakeAlpha16_16(m_alpha, pixel, dest);
+					// only the pixels inside the destination
+					if (destRect.X + x >= 0 && destRect.X + x < m_dstBmp.Width && destRect.Y + y >= 0 && destRect.Y + y < m_dstBmp.Height)
+					{
+						uint pixel = pRow[srcX >> 16];
+						uint dest = pDst[x];
+						pDst[x] = AlphaImage32Primitives.MakeAlpha16_16(m_alpha, pixel, dest);
+					}
 					srcX += stepX;
 				}
 				pDst += dstStride;
@@ -93,11 +115,12 @@ namespace Renvaren.Drawing.Imaging
 
 		public unsafe void Fill(Rectangle dsrRect, int srcX, int srcY)
 		{
-			uint* pSrc = (uint*)m_srcBmp.Scan0.ToPointer();
+			ushort* pSrc = (ushort*)m_srcBmp.Scan0.ToPointer();
 			pSrc += srcY * srcStride;
 			uint pixel = pSrc[srcX];
-			Color col = ColorEx.FromArgb((int)(pixel >> 24), (int)((pixel >> 16) & 0xFF), 
-				(int)((pixel >> 8) & 0xFF), (int)(pixel & 0xFF));
+			// the 565 pixel at the opacity of the copies
+			Color col = ColorEx.FromArgb((int)m_alpha, (int)((pixel >> 8) & 0xF8), 
+				(int)((pixel >> 3) & 0xFC), (int)((pixel << 3) & 0xF8));
 			Fill(dsrRect, col);
 		}
 	}
