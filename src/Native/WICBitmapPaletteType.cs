@@ -4,5 +4,8 @@ namespace Renvaren.Drawing.Imaging
 	{
 		// An arbitrary custom palette provided by caller.
 		WICBitmapPaletteTypeCustom = 0x00000000,
+
+		// An optimal palette generated using a median-cut algorithm from the colours of the image.
+		WICBitmapPaletteTypeMedianCut = 0x00000001,
 	}
 }

@@ -14,7 +14,7 @@ namespace Renvaren.Drawing.Imaging
 		int SetPalette();
 		int SetThumbnail();
 		int WritePixels(uint lineCount, uint cbStride, uint cbBufferSize, IntPtr pbPixels);
-		int WriteSource();
+		int WriteSource(IWICBitmapSource pIBitmapSource, IntPtr prc);
 		int Commit();
 		int GetMetadataQueryWriter();
 	}

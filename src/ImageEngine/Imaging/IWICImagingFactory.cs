@@ -26,7 +26,7 @@ namespace Renvaren.Drawing.Imaging
 		int CreateBitmap();
 		int CreateBitmapFromSource();
 		int CreateBitmapFromSourceRect();
-		int CreateBitmapFromMemory();
+		int CreateBitmapFromMemory(uint uiWidth, uint uiHeight, ref Guid pixelFormat, uint cbStride, uint cbBufferSize, IntPtr pbBuffer, out IWICBitmapSource ppIBitmap);
 		int CreateBitmapFromHBITMAP();
 		int CreateBitmapFromHICON();
 		int CreateComponentEnumerator();

@@ -770,7 +770,19 @@ namespace Renvaren.Drawing.Imaging
 			CheckResult(frame.SetSize((uint)bd.Width, (uint)bd.Height));
 			Guid pixelFormat = WICPixelFormatGUID.WICPixelFormat32bppBGRA;
 			CheckResult(frame.SetPixelFormat(ref pixelFormat));
-			CheckResult(frame.WritePixels((uint)bd.Height, (uint)bd.Stride, (uint)(bd.Stride * bd.Height), bd.Scan0));
+			if (pixelFormat == WICPixelFormatGUID.WICPixelFormat32bppBGRA)
+				CheckResult(frame.WritePixels((uint)bd.Height, (uint)bd.Stride, (uint)(bd.Stride * bd.Height), bd.Scan0));
+			else
+			{
+				// the encoder takes another format (say JPEG 24-bit, GIF 8-bit indexed): the 32-bit pixels go through a converter to it
+				Guid bgra = WICPixelFormatGUID.WICPixelFormat32bppBGRA;
+				IWICBitmapSource bitmap;
+				CheckResult(factory.CreateBitmapFromMemory((uint)bd.Width, (uint)bd.Height, ref bgra, (uint)bd.Stride, (uint)(bd.Stride * bd.Height), bd.Scan0, out bitmap));
+				IWICFormatConverter converter;
+				CheckResult(factory.CreateFormatConverter(out converter));
+				CheckResult(converter.Initialize(bitmap, ref pixelFormat, WICBitmapDitherType.WICBitmapDitherTypeNone, null, 0, WICBitmapPaletteType.WICBitmapPaletteTypeMedianCut));
+				CheckResult(frame.WriteSource(converter, IntPtr.Zero));
+			}
 			CheckResult(frame.Commit());
 			CheckResult(encoder.Commit());
 		}
