@@ -77,7 +77,7 @@ namespace Renvaren.Drawing
 
 			rect = new Rectangle(rect.Left + diameter, rect.Top + diameter, center, center);
 			if(lineThickness > 1 && lineThickness < diameter)
-				DrawAliasedRound(gr, rect, new CircleDrawCalculator(diameter), new CircleDrawCalculator(diameter - lineThickness), lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
+				DrawAliasedRound(gr, rect, new CircleDrawCalculator(diameter), new CircleDrawCalculator(diameter - lineThickness + 1), lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
 			else
 				DrawAliasedRound(gr, rect, new CircleDrawCalculator(diameter), CircleDrawCalculator.Empty, lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
 		}
@@ -554,7 +554,8 @@ namespace Renvaren.Drawing
 			if(!clip.IsEmpty) 
 			{
 				_OldClip = gr.Clip;
-				gr.Clip = new Region(clip);
+				using (Region region = new Region(clip))
+					gr.Clip = region;
 			}
 		}
 		#endregion constructor

@@ -585,7 +585,13 @@ namespace Renvaren.ImageManager
 						bytes = Convert.FromBase64String(reader.ReadString());
 						fs.Write(bytes, 0, bytes.Length);
 					}
-					catch { }
+					catch
+					{
+						// no image: keep no empty file to map
+						fs.Close();
+						File.Delete(fileName);
+						return null;
+					}
 					finally
 					{
 						bytes = null;

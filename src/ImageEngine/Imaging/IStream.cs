@@ -115,7 +115,7 @@ namespace Renvaren.Drawing.Imaging
 		public STGTY type;
 
 		// Indicates the size, in bytes, of the stream or byte array defining the LockBytes object.
-		public uint cbSize;
+		public ulong cbSize;
 
 		// Indicates the last modification time for this storage, m_pIStream, or LockBytes object.
 		public long mtime;

@@ -564,7 +564,7 @@ namespace Renvaren.Drawing
 		public static void FillRoundedRectangle(Graphics gr, Brush brush, int x, int y, int width, int height, int radius, RoundedCornerStyles corners, bool inverted)
 		{
 			if (corners == RoundedCornerStyles.None)
-				gr.FillRectangle(brush, x, y, width - 1, height - 1);
+				gr.FillRectangle(brush, x, y, width, height);
 			else
 			{
 				using (Region oldRgn = gr.Clip)

@@ -74,12 +74,12 @@ namespace Renvaren.Drawing
 		{
 			byte[] buffer = null;
 
-			//for memory stream, we have the buffer already
+			//for memory stream, we have its bytes already
 			if (stream is MemoryStream)
 			{
 				try
 				{
-					buffer = ((MemoryStream)stream).GetBuffer();
+					buffer = ((MemoryStream)stream).ToArray();
 					return FromArray(buffer, scaleFactor);
 				}
 				catch (UnauthorizedAccessException) { }

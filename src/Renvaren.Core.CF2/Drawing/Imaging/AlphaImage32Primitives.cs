@@ -340,7 +340,7 @@ namespace Renvaren.Drawing.Imaging
 			ushort* pDst = (ushort*)m_dstScan0.ToPointer();
 			uint color = (ushort)((col.R & 0xF8) << 8 | (col.G & 0xFC) << 3 | col.B >> 3);
 
-			if (m_bColorKey && color == m_uColorKey)
+			if (m_bColorKey && (uint)col.ToArgb() == m_uColorKey)
 				return;
 
 			uint alpha = col.A;

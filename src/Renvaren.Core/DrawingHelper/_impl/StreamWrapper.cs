@@ -115,7 +115,7 @@ namespace Renvaren.Drawing.Imaging
 				throw new NotImplementedException();
 
 			pstatstg.type = STGTY.STGTY_STREAM;
-			pstatstg.cbSize = (uint)m_baseStream.Length;
+			pstatstg.cbSize = (ulong)m_baseStream.Length;
 			pstatstg.ctime = DateTime.Now.ToFileTime();
 			pstatstg.mtime = pstatstg.ctime;
 			pstatstg.atime = pstatstg.ctime;
