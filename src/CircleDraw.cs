@@ -16,11 +16,11 @@ namespace Renvaren.Drawing
 		public static void FillCircle(Graphics gr, Rectangle rect, Color col, Rectangle clip)
 		{
 			int minSide = Math.Min(rect.Width, rect.Height);
-			int diameter = (minSide - 1)/2;
-			int center = (minSide & 1) != 1 ? 1 : 0;
+			int radius = (minSide - 1)/2;
+			int centerSize = (minSide & 1) != 1 ? 1 : 0;
 
-			rect = new Rectangle(rect.Left + diameter, rect.Top + diameter, center, center);
-			DrawRounds(gr, rect, new CircleDrawCalculator(diameter), CircleDrawCalculator.Empty, 0, col, clip, RoundedCornerStyles.All);
+			rect = new Rectangle(rect.Left + radius, rect.Top + radius, centerSize, centerSize);
+			DrawRounds(gr, rect, new CircleDrawCalculator(radius), CircleDrawCalculator.Empty, 0, col, clip, RoundedCornerStyles.All);
 		}
 		public static void DrawCircle(Graphics gr, Point center, int R, int lineThickness, Color col, Rectangle clip)
 		{
@@ -35,14 +35,14 @@ namespace Renvaren.Drawing
 		public static void DrawCircle(Graphics gr, Rectangle rect, int lineThickness, Color col, Rectangle clip)
 		{
 			int minSide = Math.Min(rect.Width, rect.Height);
-			int diameter = (minSide - 1)/2;
-			int center = (minSide & 1) != 1 ? 1: 0;
+			int radius = (minSide - 1)/2;
+			int centerSize = (minSide & 1) != 1 ? 1: 0;
 
-			rect = new Rectangle(rect.Left + diameter, rect.Top + diameter, center, center);
-			if(lineThickness > 1 && lineThickness < diameter)
-				DrawRounds(gr, rect, new CircleDrawCalculator(diameter), new CircleDrawCalculator(diameter - lineThickness), lineThickness, col, clip, RoundedCornerStyles.All);
+			rect = new Rectangle(rect.Left + radius, rect.Top + radius, centerSize, centerSize);
+			if(lineThickness > 1 && lineThickness < radius)
+				DrawRounds(gr, rect, new CircleDrawCalculator(radius), new CircleDrawCalculator(radius - lineThickness), lineThickness, col, clip, RoundedCornerStyles.All);
 			else
-				DrawRounds(gr, rect, new CircleDrawCalculator(diameter), CircleDrawCalculator.Empty, lineThickness, col, clip, RoundedCornerStyles.All);
+				DrawRounds(gr, rect, new CircleDrawCalculator(radius), CircleDrawCalculator.Empty, lineThickness, col, clip, RoundedCornerStyles.All);
 		}
 		public static void FillAliasedCircle(Graphics gr, Point center, int R, Color pen, Color bkgnd, Rectangle clip)
 		{
@@ -52,11 +52,11 @@ namespace Renvaren.Drawing
 		public static void FillAliasedCircle(Graphics gr, Rectangle rect, Color pen, Color bkgnd, Rectangle clip)
 		{
 			int minSide = Math.Min(rect.Width, rect.Height);
-			int diameter = (minSide - 1)/2;
-			int center = (minSide & 1) != 1 ? 1 : 0;
+			int radius = (minSide - 1)/2;
+			int centerSize = (minSide & 1) != 1 ? 1 : 0;
 
-			rect = new Rectangle(rect.Left + diameter, rect.Top + diameter, center, center);
-			DrawAliasedRound(gr, rect, new CircleDrawCalculator(diameter), CircleDrawCalculator.Empty, 0, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
+			rect = new Rectangle(rect.Left + radius, rect.Top + radius, centerSize, centerSize);
+			DrawAliasedRound(gr, rect, new CircleDrawCalculator(radius), CircleDrawCalculator.Empty, 0, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
 		}
 		public static void DrawAliasedCircle(Graphics gr, Point center, int R, int lineThickness, Color pen, Color bkgnd, Rectangle clip)
 		{
@@ -72,14 +72,14 @@ namespace Renvaren.Drawing
 		public static void DrawAliasedCircle(Graphics gr, Rectangle rect, int lineThickness, Color pen, Color bkgnd, Rectangle clip)
 		{
 			int minSide = Math.Min(rect.Width, rect.Height);
-			int diameter = (minSide - 1)/2;
-			int center = (minSide & 1) != 1 ? 1 : 0;
+			int radius = (minSide - 1)/2;
+			int centerSize = (minSide & 1) != 1 ? 1 : 0;
 
-			rect = new Rectangle(rect.Left + diameter, rect.Top + diameter, center, center);
-			if(lineThickness > 1 && lineThickness < diameter)
-				DrawAliasedRound(gr, rect, new CircleDrawCalculator(diameter), new CircleDrawCalculator(diameter - lineThickness + 1), lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
+			rect = new Rectangle(rect.Left + radius, rect.Top + radius, centerSize, centerSize);
+			if(lineThickness > 1 && lineThickness < radius)
+				DrawAliasedRound(gr, rect, new CircleDrawCalculator(radius), new CircleDrawCalculator(radius - lineThickness + 1), lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
 			else
-				DrawAliasedRound(gr, rect, new CircleDrawCalculator(diameter), CircleDrawCalculator.Empty, lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
+				DrawAliasedRound(gr, rect, new CircleDrawCalculator(radius), CircleDrawCalculator.Empty, lineThickness, clip, pen, bkgnd, bkgnd, RoundedCornerStyles.All);
 		}
 		public static void DrawBorder(Graphics gr, Rectangle r, int borderThickness, int roundRadius, Color borderColor, Color outBkgnd, Color inBkgnd, RoundedCornerStyles cornerStyle, Rectangle clip)
 		{  
@@ -94,7 +94,7 @@ namespace Renvaren.Drawing
 				clip.Intersect(paperRect);
 
 			int edge = borderThickness;
-			int verticalPart = 0, bottomPart = 0, leftPart = 0, rightPart = 0;
+			int topPart = 0, bottomPart = 0, leftPart = 0, rightPart = 0;
 			using(Brush borderBrush = new SolidBrush(borderColor))
 			{
 				int leftTopPart = 0, leftBottomPart = 0, rightTopPart = 0, rightBottomPart = 0;
@@ -160,7 +160,7 @@ namespace Renvaren.Drawing
 				}
 
 				// up part
-				if((verticalPart = r.Top - clip.Top) > 0)
+				if((topPart = r.Top - clip.Top) > 0)
 				{
 					int 
 						left = paperRect.Left + leftTopPart,
@@ -170,7 +170,7 @@ namespace Renvaren.Drawing
 					if(clip.Right < right) 
 						right = clip.Right;
 
-					gr.FillRectangle(borderBrush, left, clip.Top, right - left, verticalPart);
+					gr.FillRectangle(borderBrush, left, clip.Top, right - left, topPart);
 				}
 
 				// bottom part 
@@ -191,7 +191,7 @@ namespace Renvaren.Drawing
 			// draw corners
 			if(cornerStyle != RoundedCornerStyles.None)
 			{
-				if(verticalPart > 0 || bottomPart > 0 || leftPart > 0 || rightPart > 0)
+				if(topPart > 0 || bottomPart > 0 || leftPart > 0 || rightPart > 0)
 				{
 					int d = roundRadius - borderThickness;
 					CircleDrawCalculator h = CircleDrawCalculator.Empty; 
@@ -241,7 +241,7 @@ namespace Renvaren.Drawing
 			return CreateCornerTemplateBmp(radius, fill, Color.Empty, 0);
 		}
 		#region CreateCornerTemplateBmp
-		private static uint GetPremultipliedARGB(uint a, uint r, uint g, uint b) { return (uint)(a << 24 | (r * a / 255) << 16 & 0xff0000 | (g * a / 255) << 8 & 0xff00 | (b * a / 255) & 0xff); }
+		private static uint GetPremultipliedARGB(uint a, uint r, uint g, uint b) { return a << 24 | (r * a / 255) << 16 & 0xff0000 | (g * a / 255) << 8 & 0xff00 | (b * a / 255) & 0xff; }
 
 		public static Bitmap CreateCornerTemplateBmp(int radius, Color fill, Color border, int lineThickness)
 		{
@@ -289,9 +289,9 @@ namespace Renvaren.Drawing
 				int stride = bd.Stride/4;
 				unsafe
 				{
-					uint* fitcsr = (uint*)bd.Scan0; // clear the bitmap
+					uint* pixels = (uint*)bd.Scan0; // clear the bitmap
 					for(int i = 0; i < size*stride ; i++)
-						fitcsr[i] = 0;
+						pixels[i] = 0;
 
 					int py = 0;
 					if(border.IsEmpty)
@@ -310,7 +310,7 @@ namespace Renvaren.Drawing
 						{
 							int xa = P1[py].xa;
 							int xp = P2[py].xa;
-							uint* scanline = fitcsr;
+							uint* scanline = pixels;
 
 							uint c1 = GetPremultipliedARGB(outAlpha*(uint)P1[py].alpha/255, outR, outG, outB);
 							uint kp = (uint)P2[py].alpha;
@@ -350,7 +350,7 @@ namespace Renvaren.Drawing
 
 					for(; py <= h1.R_Sqrt2; ++py) //fill the middle lines
 					{
-						uint* scanline = fitcsr;
+						uint* scanline = pixels;
 						uint c1 = GetPremultipliedARGB(outAlpha*(uint)P1[py].alpha/255, outR, outG, outB);
 						int xa = P1[py].xa;
 						int r1 = xa + 1;
@@ -601,40 +601,40 @@ namespace Renvaren.Drawing
 			int iG1 = InBkgnd.G*fi + color.G*f0 >> 8;
 			int iB1 = InBkgnd.B*fi + color.B*f0 >> 8;
 
-			using(Brush o1 = new SolidBrush(Color.FromArgb(oR1, oG1, oB1)))
-			using(Brush i1 = new SolidBrush(Color.FromArgb(iR1, iG1, iB1)))
+			using(Brush outerBrush = new SolidBrush(Color.FromArgb(oR1, oG1, oB1)))
+			using(Brush innerBrush = new SolidBrush(Color.FromArgb(iR1, iG1, iB1)))
 			{
 				int x1 = x0 + 1;
 				if(this.bShowLeftTop)
 				{
-					gr.FillRectangle(o1, centerLeft - y0, centerTop - x1, 1, 1);
-					gr.FillRectangle(i1, centerLeft - y0, centerTop - x0, 1, 1);
-					gr.FillRectangle(o1, centerLeft - x1, centerTop - y0, 1, 1);
-					gr.FillRectangle(i1, centerLeft - x0, centerTop - y0, 1, 1);
+					gr.FillRectangle(outerBrush, centerLeft - y0, centerTop - x1, 1, 1);
+					gr.FillRectangle(innerBrush, centerLeft - y0, centerTop - x0, 1, 1);
+					gr.FillRectangle(outerBrush, centerLeft - x1, centerTop - y0, 1, 1);
+					gr.FillRectangle(innerBrush, centerLeft - x0, centerTop - y0, 1, 1);
 				}
 
 				if(this.bShowLeftBottom)
 				{
-					gr.FillRectangle(o1, centerLeft - x1, centerBottom + y0, 1, 1);
-					gr.FillRectangle(i1, centerLeft - x0, centerBottom + y0, 1, 1);
-					gr.FillRectangle(o1, centerLeft - y0, centerBottom + x1, 1, 1);
-					gr.FillRectangle(i1, centerLeft - y0, centerBottom + x0, 1, 1);
+					gr.FillRectangle(outerBrush, centerLeft - x1, centerBottom + y0, 1, 1);
+					gr.FillRectangle(innerBrush, centerLeft - x0, centerBottom + y0, 1, 1);
+					gr.FillRectangle(outerBrush, centerLeft - y0, centerBottom + x1, 1, 1);
+					gr.FillRectangle(innerBrush, centerLeft - y0, centerBottom + x0, 1, 1);
 				}
 
 				if(this.bShowRightTop)
 				{
-					gr.FillRectangle(o1, centerRight + y0, centerTop - x1, 1, 1);
-					gr.FillRectangle(i1, centerRight + y0, centerTop - x0, 1, 1);
-					gr.FillRectangle(o1, centerRight + x1, centerTop - y0, 1, 1);
-					gr.FillRectangle(i1, centerRight + x0, centerTop - y0, 1, 1);
+					gr.FillRectangle(outerBrush, centerRight + y0, centerTop - x1, 1, 1);
+					gr.FillRectangle(innerBrush, centerRight + y0, centerTop - x0, 1, 1);
+					gr.FillRectangle(outerBrush, centerRight + x1, centerTop - y0, 1, 1);
+					gr.FillRectangle(innerBrush, centerRight + x0, centerTop - y0, 1, 1);
 				}
 
 				if(this.bShowRightBottom)
 				{
-					gr.FillRectangle(o1, centerRight + x1, centerBottom + y0, 1, 1);
-					gr.FillRectangle(i1, centerRight + x0, centerBottom + y0, 1, 1);
-					gr.FillRectangle(o1, centerRight + y0, centerBottom + x1, 1, 1);
-					gr.FillRectangle(i1, centerRight + y0, centerBottom + x0, 1, 1);
+					gr.FillRectangle(outerBrush, centerRight + x1, centerBottom + y0, 1, 1);
+					gr.FillRectangle(innerBrush, centerRight + x0, centerBottom + y0, 1, 1);
+					gr.FillRectangle(outerBrush, centerRight + y0, centerBottom + x1, 1, 1);
+					gr.FillRectangle(innerBrush, centerRight + y0, centerBottom + x0, 1, 1);
 				}
 			}
 		}
@@ -646,51 +646,51 @@ namespace Renvaren.Drawing
 			int oG1 = OutBkgnd.G*r1 + color.G*f >> 8;
 			int oB1 = OutBkgnd.B*r1 + color.B*f >> 8;
 
-			using(Brush o1 = new SolidBrush(Color.FromArgb(oR1, oG1, oB1)))
+			using(Brush outerBrush = new SolidBrush(Color.FromArgb(oR1, oG1, oB1)))
 			{
 				int x1 = x0 + 1;
 				int w = x1 - y0;
 				if(w < 0) 
 					w = 0;
-				int lh1 = centerLeft - y0;
-				int rh1 = centerRight + y0;
-				int ct1 = centerTop - y0;
-				int cb1 = centerBottom + y0;
+				int leftX = centerLeft - y0;
+				int rightX = centerRight + y0;
+				int topY = centerTop - y0;
+				int bottomY = centerBottom + y0;
 
 				if(this.bShowLeftTop)
 				{
-					gr.FillRectangle(o1, centerLeft - x1, ct1, 1, 1);
-					gr.FillRectangle(brush, centerLeft - x0, ct1, w, 1);
+					gr.FillRectangle(outerBrush, centerLeft - x1, topY, 1, 1);
+					gr.FillRectangle(brush, centerLeft - x0, topY, w, 1);
 
-					gr.FillRectangle(o1, lh1, centerTop - x1, 1, 1);
-					gr.FillRectangle(brush, lh1, centerTop - x0, 1, w);
+					gr.FillRectangle(outerBrush, leftX, centerTop - x1, 1, 1);
+					gr.FillRectangle(brush, leftX, centerTop - x0, 1, w);
 				}
 
 				if(this.bShowLeftBottom)
 				{
-					gr.FillRectangle(o1, centerLeft - x1, cb1, 1, 1);
-					gr.FillRectangle(brush, centerLeft - x0, cb1, w, 1);
+					gr.FillRectangle(outerBrush, centerLeft - x1, bottomY, 1, 1);
+					gr.FillRectangle(brush, centerLeft - x0, bottomY, w, 1);
 
-					gr.FillRectangle(o1, lh1, centerBottom + x1, 1, 1);
-					gr.FillRectangle(brush, lh1, centerBottom + y0, 1, w);
+					gr.FillRectangle(outerBrush, leftX, centerBottom + x1, 1, 1);
+					gr.FillRectangle(brush, leftX, centerBottom + y0, 1, w);
 				}
 
 				if(this.bShowRightTop)
 				{
-					gr.FillRectangle(o1, rh1, centerTop - x1, 1, 1);
-					gr.FillRectangle(brush, rh1, centerTop - x0, 1, w);
+					gr.FillRectangle(outerBrush, rightX, centerTop - x1, 1, 1);
+					gr.FillRectangle(brush, rightX, centerTop - x0, 1, w);
 
-					gr.FillRectangle(o1, centerRight + x1, ct1, 1, 1);
-					gr.FillRectangle(brush, centerRight + y0, ct1, w, 1);
+					gr.FillRectangle(outerBrush, centerRight + x1, topY, 1, 1);
+					gr.FillRectangle(brush, centerRight + y0, topY, w, 1);
 				}
 
 				if(this.bShowRightBottom)
 				{
-					gr.FillRectangle(o1, centerRight + x1, cb1, 1, 1);
-					gr.FillRectangle(brush, centerRight + y0, cb1, w, 1);
+					gr.FillRectangle(outerBrush, centerRight + x1, bottomY, 1, 1);
+					gr.FillRectangle(brush, centerRight + y0, bottomY, w, 1);
 
-					gr.FillRectangle(o1, rh1, centerBottom + x1, 1, 1);
-					gr.FillRectangle(brush, rh1, centerBottom + y0, 1, w);
+					gr.FillRectangle(outerBrush, rightX, centerBottom + x1, 1, 1);
+					gr.FillRectangle(brush, rightX, centerBottom + y0, 1, w);
 				}
 			}
 		}
@@ -706,8 +706,8 @@ namespace Renvaren.Drawing
 			int iR1 = InBkgnd.R*in_f + color.R*f0 >> 8;
 			int iG1 = InBkgnd.G*in_f + color.G*f0 >> 8;
 			int iB1 = InBkgnd.B*in_f + color.B*f0 >> 8;
-			using(Brush o1 = new SolidBrush(Color.FromArgb(oR1, oG1, oB1)))
-			using(Brush i1 = new SolidBrush(Color.FromArgb(iR1, iG1, iB1)))
+			using(Brush outerBrush = new SolidBrush(Color.FromArgb(oR1, oG1, oB1)))
+			using(Brush innerBrush = new SolidBrush(Color.FromArgb(iR1, iG1, iB1)))
 			{
 				int x1 = x0 + 1;
 				int in_x1 = in_x0 + 1;
@@ -717,54 +717,54 @@ namespace Renvaren.Drawing
 
 				if(this.bShowLeftTop)
 				{
-					int ct1 = centerTop - y0;
-					gr.FillRectangle(o1 , centerLeft - x1, ct1, 1, 1);
-					gr.FillRectangle(brush, centerLeft - x0, ct1, w, 1);
-					gr.FillRectangle(i1 , centerLeft - in_x0, ct1, 1, 1);
+					int topY = centerTop - y0;
+					gr.FillRectangle(outerBrush , centerLeft - x1, topY, 1, 1);
+					gr.FillRectangle(brush, centerLeft - x0, topY, w, 1);
+					gr.FillRectangle(innerBrush , centerLeft - in_x0, topY, 1, 1);
 
-					int lh1 = centerLeft - y0;
-					gr.FillRectangle(o1 , lh1, centerTop - x1, 1, 1);
-					gr.FillRectangle(brush, lh1, centerTop - x0, 1, w);
-					gr.FillRectangle(i1, lh1, centerTop - in_x0, 1, 1);
+					int leftX = centerLeft - y0;
+					gr.FillRectangle(outerBrush , leftX, centerTop - x1, 1, 1);
+					gr.FillRectangle(brush, leftX, centerTop - x0, 1, w);
+					gr.FillRectangle(innerBrush, leftX, centerTop - in_x0, 1, 1);
 				}
 
 				if(this.bShowLeftBottom)
 				{
-					int cb1 = centerBottom + y0;
-					gr.FillRectangle(o1, centerLeft - x1, cb1, 1, 1);
-					gr.FillRectangle(brush, centerLeft - x0, cb1, w, 1);
-					gr.FillRectangle(i1, centerLeft - in_x0, cb1, 1, 1);
+					int bottomY = centerBottom + y0;
+					gr.FillRectangle(outerBrush, centerLeft - x1, bottomY, 1, 1);
+					gr.FillRectangle(brush, centerLeft - x0, bottomY, w, 1);
+					gr.FillRectangle(innerBrush, centerLeft - in_x0, bottomY, 1, 1);
 					
-					int lh1 = centerLeft - y0;
-					gr.FillRectangle(o1, lh1, centerBottom + x1, 1, 1);
-					gr.FillRectangle(brush, lh1, centerBottom + in_x1, 1, w-1);
-					gr.FillRectangle(i1, lh1, centerBottom + in_x0, 1, 1);
+					int leftX = centerLeft - y0;
+					gr.FillRectangle(outerBrush, leftX, centerBottom + x1, 1, 1);
+					gr.FillRectangle(brush, leftX, centerBottom + in_x1, 1, w-1);
+					gr.FillRectangle(innerBrush, leftX, centerBottom + in_x0, 1, 1);
 				}
 
 				if(this.bShowRightTop)
 				{
-					int rh1 = centerRight + y0;
-					gr.FillRectangle(o1, rh1 , centerTop - x1, 1, 1);
-					gr.FillRectangle(brush, rh1, centerTop - x0, 1, w);
-					gr.FillRectangle(i1, rh1, centerTop - in_x0, 1, 1);
+					int rightX = centerRight + y0;
+					gr.FillRectangle(outerBrush, rightX , centerTop - x1, 1, 1);
+					gr.FillRectangle(brush, rightX, centerTop - x0, 1, w);
+					gr.FillRectangle(innerBrush, rightX, centerTop - in_x0, 1, 1);
 
-					int ct1 = centerTop - y0;
-					gr.FillRectangle(o1, centerRight + x1, ct1, 1, 1);
-					gr.FillRectangle(brush, centerRight + in_x1, ct1, w-1, 1);
-					gr.FillRectangle(i1, centerRight + in_x0, ct1, 1, 1);
+					int topY = centerTop - y0;
+					gr.FillRectangle(outerBrush, centerRight + x1, topY, 1, 1);
+					gr.FillRectangle(brush, centerRight + in_x1, topY, w-1, 1);
+					gr.FillRectangle(innerBrush, centerRight + in_x0, topY, 1, 1);
 				}
 
 				if(this.bShowRightBottom)
 				{
-					int cb1 = centerBottom + y0;
-					gr.FillRectangle(o1, centerRight + x1, cb1, 1, 1);
-					gr.FillRectangle(brush, centerRight + in_x1, cb1, w-1, 1);
-					gr.FillRectangle(i1, centerRight + in_x0, cb1, 1, 1);
+					int bottomY = centerBottom + y0;
+					gr.FillRectangle(outerBrush, centerRight + x1, bottomY, 1, 1);
+					gr.FillRectangle(brush, centerRight + in_x1, bottomY, w-1, 1);
+					gr.FillRectangle(innerBrush, centerRight + in_x0, bottomY, 1, 1);
 
-					int rh1 = centerRight + y0;
-					gr.FillRectangle(o1, rh1, centerBottom + x1, 1, 1);
-					gr.FillRectangle(brush, rh1, centerBottom + in_x1, 1, w-1);
-					gr.FillRectangle(i1, rh1, centerBottom + in_x0, 1, 1);
+					int rightX = centerRight + y0;
+					gr.FillRectangle(outerBrush, rightX, centerBottom + x1, 1, 1);
+					gr.FillRectangle(brush, rightX, centerBottom + in_x1, 1, w-1);
+					gr.FillRectangle(innerBrush, rightX, centerBottom + in_x0, 1, 1);
 				}
 			}
 		}
