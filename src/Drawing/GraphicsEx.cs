@@ -95,7 +95,7 @@ namespace Renvaren.Drawing
 			try
 			{
 				IntPtr hdcImage = image.GetHdc();
-				VirtualBitmap.StretchBlt(hdcBackBuffer, destRect.Left, destRect.Top, destRect.Width, destRect.Height, hdcImage, srcRect.Left, srcRect.Top, srcRect.Width, srcRect.Height, 0x00CC0020);
+				VirtualBitmap.StretchBlt(hdcBackBuffer, destRect.Left, destRect.Top, destRect.Width, destRect.Height, hdcImage, srcRect.Left, srcRect.Top, srcRect.Width, srcRect.Height, VirtualBitmap.SRCCOPY);
 			}
 			finally
 			{
@@ -117,7 +117,7 @@ namespace Renvaren.Drawing
 			try
 			{
 				IntPtr hdcImage = image.GetHdc();
-				VirtualBitmap.BitBlt(hdcBackBuffer, x, y, srcRect.Width, srcRect.Height, hdcImage, srcRect.Left, srcRect.Top, 0x00CC0020);
+				VirtualBitmap.BitBlt(hdcBackBuffer, x, y, srcRect.Width, srcRect.Height, hdcImage, srcRect.Left, srcRect.Top, VirtualBitmap.SRCCOPY);
 			}
 			finally
 			{
@@ -403,18 +403,18 @@ namespace Renvaren.Drawing
 		{
 			GradientColor newGradientColor = new GradientColor(gradientColor.FillDirection);
 			// first we find out what the original path looked like
-			Color mc1 = gradientColor.MiddleColor1;
-			Color mc2 = gradientColor.MiddleColor2;
-			int mn1 = gradientColor.MiddleColor1Offset;
-			int mn2 = gradientColor.MiddleColor2Offset;
-			bool hasMiddleColor = mc1 != Color.Transparent || mc2 != Color.Transparent;
+			Color middleColor1 = gradientColor.MiddleColor1;
+			Color middleColor2 = gradientColor.MiddleColor2;
+			int middlePercent1 = gradientColor.MiddleColor1Offset;
+			int middlePercent2 = gradientColor.MiddleColor2Offset;
+			bool hasMiddleColor = middleColor1 != Color.Transparent || middleColor2 != Color.Transparent;
 			if (hasMiddleColor)
 			{
-				if (mc1 == Color.Transparent) { mc1 = mc2; mn1 = mn2; }
-				if (mc2 == Color.Transparent) { mc2 = mc1; mn2 = mn1; }
+				if (middleColor1 == Color.Transparent) { middleColor1 = middleColor2; middlePercent1 = middlePercent2; }
+				if (middleColor2 == Color.Transparent) { middleColor2 = middleColor1; middlePercent2 = middlePercent1; }
 			}
-			int middleOffset1 = mc1 != Color.Transparent ? srcWidth * mn1 / 100 : Int32.MinValue;
-			int middleOffset2 = mc2 != Color.Transparent ? srcWidth * mn2 / 100 : Int32.MinValue;
+			int middleOffset1 = middleColor1 != Color.Transparent ? srcWidth * middlePercent1 / 100 : Int32.MinValue;
+			int middleOffset2 = middleColor2 != Color.Transparent ? srcWidth * middlePercent2 / 100 : Int32.MinValue;
 
 			// portion offset relative to original surface
 			int x1 = destX - srcX;
@@ -423,73 +423,73 @@ namespace Renvaren.Drawing
 			// set the new middle color
 			if (x1 < middleOffset1 && x2 > middleOffset1)
 			{
-				newGradientColor.MiddleColor1 = mc1;
+				newGradientColor.MiddleColor1 = middleColor1;
 				newGradientColor.MiddleColor1Offset = (int)Math.Round((middleOffset1 - x1) * 100f / destWidth);
 			}
 			if (x1 < middleOffset2 && x2 > middleOffset2)
 			{
-				newGradientColor.MiddleColor2 = mc2;
+				newGradientColor.MiddleColor2 = middleColor2;
 				newGradientColor.MiddleColor2Offset = (int)Math.Round((middleOffset2 - x1) * 100f / destWidth);
 			}
 
 			// calculate the new start color
 			Color startColor = gradientColor.StartColor;
-			int cx1 = srcX;	// new start color segment
+			int segmentStart = srcX;	// new start color segment
 			if (middleOffset2 >= 0 && x1 >= middleOffset2)
 			{
-				startColor = mc2;
-				cx1 += middleOffset2;
+				startColor = middleColor2;
+				segmentStart += middleOffset2;
 			}
 			else if (middleOffset1 >= 0 && x1 >= middleOffset1)
 			{
-				startColor = mc1;
-				cx1 += middleOffset1;
+				startColor = middleColor1;
+				segmentStart += middleOffset1;
 			}
 			Color endColor = gradientColor.EndColor;
-			int ex2 = cx1 - srcX;
+			int segmentLength = segmentStart - srcX;
 			if (x1 < middleOffset1)
 			{
-				endColor = mc1;
-				ex2 = middleOffset1;
+				endColor = middleColor1;
+				segmentLength = middleOffset1;
 			}
 			else if (x1 < middleOffset2)
 			{
-				endColor = mc2;
-				ex2 = middleOffset2 - ex2;
+				endColor = middleColor2;
+				segmentLength = middleOffset2 - segmentLength;
 			}
 			else
-				ex2 = srcWidth - ex2;
-			float cgradient = (float)(destX - cx1) / (float)ex2;	// gradient offste between segment endpoints
+				segmentLength = srcWidth - segmentLength;
+			float cgradient = (float)(destX - segmentStart) / (float)segmentLength;	// gradient offste between segment endpoints
 			newGradientColor.StartColor = GetGradientColor(startColor, endColor, cgradient);
 
 			// calculate the new end color
 			startColor = gradientColor.StartColor;
-			cx1 = srcX;	// new end color new segment
+			segmentStart = srcX;	// new end color new segment
 			if (middleOffset2 >= 0 && x2 > middleOffset2)
 			{
-				startColor = mc2;
-				cx1 += middleOffset2;
+				startColor = middleColor2;
+				segmentStart += middleOffset2;
 			}
 			else if (middleOffset1 >= 0 && x2 > middleOffset1)
 			{
-				startColor = mc1;
-				cx1 += middleOffset1;
+				startColor = middleColor1;
+				segmentStart += middleOffset1;
 			}
 			endColor = gradientColor.EndColor;
-			ex2 = cx1 - srcX;
+			segmentLength = segmentStart - srcX;
 			if (x2 <= middleOffset1)
 			{
-				endColor = mc1;
-				ex2 = middleOffset1;
+				endColor = middleColor1;
+				segmentLength = middleOffset1;
 			}
 			else if (x2 <= middleOffset2)
 			{
-				endColor = mc2;
-				ex2 = middleOffset2 - ex2;
+				endColor = middleColor2;
+				segmentLength = middleOffset2 - segmentLength;
 			}
 			else
-				ex2 = srcWidth - ex2;
-			cgradient = (float)(destX + destWidth - cx1) / (float)ex2;
+				segmentLength = srcWidth - segmentLength;
+			cgradient = (float)(destX + destWidth - segmentStart) / (float)segmentLength;
 			newGradientColor.EndColor = GetGradientColor(startColor, endColor, cgradient);
 
 			return newGradientColor;
@@ -574,9 +574,9 @@ namespace Renvaren.Drawing
 						rgn.Intersect(oldRgn);
 						gr.Clip = rgn;
 						int dia = radius * 2;
-						int fillRectHeight = height / 2;
-						int fillRectWidth = radius < fillRectHeight ? radius : fillRectHeight;
-						Rectangle rfill = new Rectangle(x, y, width, fillRectWidth);
+						int halfHeight = height / 2;
+						int stripHeight = radius < halfHeight ? radius : halfHeight;
+						Rectangle rfill = new Rectangle(x, y, width, stripHeight);
 						if ((corners & RoundedCornerStyles.TopLeft) == RoundedCornerStyles.TopLeft)
 						{
 							Rectangle rect = new Rectangle(x, y, dia - 1, dia - 1);
@@ -602,7 +602,7 @@ namespace Renvaren.Drawing
 							if (dia < height)
 								gr.FillRectangle(brush, x, y + radius, width, height - dia);
 						}
-						rfill = new Rectangle(x, y + height - fillRectWidth, width, fillRectWidth);
+						rfill = new Rectangle(x, y + height - stripHeight, width, stripHeight);
 						if ((corners & RoundedCornerStyles.BottomLeft) == RoundedCornerStyles.BottomLeft)
 						{
 							Rectangle rect = new Rectangle(x, y + height - dia, dia - 1, dia - 1);
