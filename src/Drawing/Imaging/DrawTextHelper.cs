@@ -83,8 +83,7 @@ namespace Renvaren.Drawing.Imaging
 			{
 				if (scaleFactor != null && scaleFactor != null)
 				{
-					SizeF scale = scaleFactor.Value;
-					if (scale.Height != 1)
+					if (scaleFactor.Value.Height != 1)
 					{
 						realFont = new Font(font.Name, font.Size * scaleFactor.Value.Height / 96, font.Style);
 						disposeNeeded = true;
@@ -322,7 +321,7 @@ namespace Renvaren.Drawing.Imaging
 								wrappedLineArray.Add(newLine);
 								data.Width = (newLine.Width > data.Width) ? newLine.Width : data.Width;
 
-								line.Index = !rtl ? (int)wrappingPos : line.Index;
+								line.Index = !rtl ? wrappingPos : line.Index;
 
 								lineLength += (!rtl ? (actStart - wrappingPos) : (-line.Index - lineLength + wrappingPos));
 								line.Length = lineLength;
@@ -512,14 +511,13 @@ namespace Renvaren.Drawing.Imaging
 				}
 				if (scaleFactor != null && scaleFactor != null)
 				{
-					SizeF size = scaleFactor.Value;
-					if (size.Height != 1)
+					if (scaleFactor.Value.Height != 1)
 					{
 						realFont = new Font(realFont.Name, realFont.Size * scaleFactor.Value.Height / 96, realFont.Style);
 						drawDisposeNeeded = true;
 					}
 				}
-				WrapTextData data = DrawTextHelper.WrapText(gr, text, realFont, wrap ? (int)layoutRectangle.Width : int.MaxValue, rtl, realSize);
+				WrapTextData data = DrawTextHelper.WrapText(gr, text, realFont, wrap ? layoutRectangle.Width : int.MaxValue, rtl, realSize);
 				if (data == null)
 					return drawFull;
 
@@ -533,8 +531,8 @@ namespace Renvaren.Drawing.Imaging
 					drawer = new SimpleDrawText(gr, realFont, shadowBrush);
 				}
 				int drawnLines = data.Lines.Length;
-				int lineHeight = (int)data.LineHeight;
-				int textHeight = (int)data.Height;
+				int lineHeight = data.LineHeight;
+				int textHeight = data.Height;
 
 				 //if the composition rect is less higher than the text
 				if (height < data.Height)
@@ -544,12 +542,12 @@ namespace Renvaren.Drawing.Imaging
 						drawnLines = 1; //always display at least one line
 
 					drawFull = drawFull && (data.Lines.Length <= drawnLines);
-					textHeight = (int)(drawnLines * lineHeight);
+					textHeight = drawnLines * lineHeight;
 				}
 				// If we can't wrap text then allow it to be drawn only if it fits in the layout rectangle
 				if (!wrap && data.Width > layoutRectangle.Width)
 					drawFull = false;
-				int verticalOffset = (int)layoutRectangle.Y;
+				int verticalOffset = layoutRectangle.Y;
 				if (valignment != VerticalAlignment.Top)
 				{
 					int heightOffset = (height - textHeight);
@@ -557,14 +555,14 @@ namespace Renvaren.Drawing.Imaging
 						heightOffset = heightOffset / 2;
 					verticalOffset += heightOffset;
 				}
-				int verticalIndex = (int)layoutRectangle.X;
+				int horizontalOffset = layoutRectangle.X;
 				int ii = 0;
 
 				if (verticalOffset < 0) //skip first lines which cannot be displayed (scrolling)
 				{
-					int displayedLines = (int)(-verticalOffset / lineHeight);
-					verticalOffset += displayedLines * lineHeight;
-					ii += displayedLines;
+					int skippedLines = -verticalOffset / lineHeight;
+					verticalOffset += skippedLines * lineHeight;
+					ii += skippedLines;
 				}
 
 				#region DISPLAY text
@@ -614,20 +612,20 @@ namespace Renvaren.Drawing.Imaging
 							};
 
 							int uShift = 0;
-							int rectWidth = (int)(rtl ? moreWidth : width - currentTextWidth);
+							int rectWidth = rtl ? moreWidth : width - currentTextWidth;
 
 							if (halignment != HorizontalAlignment.Left)
 							{
-								int test = width - (currentTextWidth + moreWidth);
+								int alignShift = width - (currentTextWidth + moreWidth);
 								if (halignment == HorizontalAlignment.Center)
-									test /= 2;
-								uShift = test;
+									alignShift /= 2;
+								uShift = alignShift;
 								rectWidth += rtl ? uShift : -uShift;
 							}
 
-							int x = verticalIndex + uShift + (rtl ? 0 : currentTextWidth);
+							int x = horizontalOffset + uShift + (rtl ? 0 : currentTextWidth);
 							drawer.DrawText(brush, "...", x, verticalOffset, moreWidth, lineHeight, 0);
-							ellipsisArea = new Rectangle(rtl ? verticalIndex : x, verticalOffset, rectWidth, lineHeight);
+							ellipsisArea = new Rectangle(rtl ? horizontalOffset : x, verticalOffset, rectWidth, lineHeight);
 							currentTextWidth += moreWidth;
 						}
 					}
@@ -653,65 +651,62 @@ namespace Renvaren.Drawing.Imaging
 					{
 						int selectEnd = selectionStart + selectionLength;
 						int lineStart = line.Index;
-						int lineEnd = lineStart;
+						int drawTextStart = lineStart;
 
-						if (selectEnd > lineStart && selectionStart < lineEnd + drawText.Length)
+						if (selectEnd > lineStart && selectionStart < drawTextStart + drawText.Length)
 						{
-							int selectOffsetInLine = selectionStart - lineEnd;
+							int selectOffsetInLine = selectionStart - drawTextStart;
 							if (selectOffsetInLine > 0)
 							{
 								string thepart = drawText.Substring(0, selectOffsetInLine);
-								drawer.DrawText(brush, thepart, verticalIndex + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
+								drawer.DrawText(brush, thepart, horizontalOffset + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
 								//largest text width needed to calculate offset of selection rectangle
-								Size size = MeasureString(gr, thepart, realFont);
-								float textWidth = size.Width;
+								float textWidth = MeasureString(gr, thepart, realFont).Width;
 
 								if (selectOffsetInLine + selectionLength < drawText.Length)
 								{
 									thepart = drawText.Substring(selectOffsetInLine, selectionLength);
-									SizeF size1 = MeasureString(gr, thepart, realFont);
-									float textWidth2 = size1.Width;
-									gr.FillRectangle(selection.BackBrush, verticalIndex + shift + (int)textWidth, verticalOffset, (int)textWidth2, lineHeight);
-									drawer.DrawText(selection.ForeBrush, thepart, verticalIndex + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight, line.Index);
+									float textWidth2 = MeasureString(gr, thepart, realFont).Width;
+									gr.FillRectangle(selection.BackBrush, horizontalOffset + shift + (int)textWidth, verticalOffset, (int)textWidth2, lineHeight);
+									drawer.DrawText(selection.ForeBrush, thepart, horizontalOffset + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight, line.Index);
 
 									textWidth += textWidth2;
 
 									thepart = drawText.Substring(selectOffsetInLine + selectionLength, drawText.Length - (selectOffsetInLine + selectionLength));
-									drawer.DrawText(brush, thepart, verticalIndex + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight, line.Index);
+									drawer.DrawText(brush, thepart, horizontalOffset + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight, line.Index);
 								}
 								else
 								{
-									thepart = drawText.Substring(selectOffsetInLine, lineEnd + drawText.Length - selectionStart);
-									gr.FillRectangle(selection.BackBrush, verticalIndex + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight);
-									drawer.DrawText(selection.ForeBrush, thepart, verticalIndex + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight, line.Index);
+									thepart = drawText.Substring(selectOffsetInLine, drawTextStart + drawText.Length - selectionStart);
+									gr.FillRectangle(selection.BackBrush, horizontalOffset + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight);
+									drawer.DrawText(selection.ForeBrush, thepart, horizontalOffset + shift + (int)textWidth, verticalOffset, currentTextWidth - (int)textWidth, lineHeight, line.Index);
 								}
 							}
 							else
 							{
-								string test;
+								string selectedPart;
 								if (selectOffsetInLine + selectionLength < drawText.Length)
-									test = drawText.Substring(0, selectOffsetInLine + selectionLength);
+									selectedPart = drawText.Substring(0, selectOffsetInLine + selectionLength);
 								else
-									test = drawText;
+									selectedPart = drawText;
 
-								Size size = MeasureString(gr, test, realFont);
-								int textWidth = size.Width;
+								int textWidth = MeasureString(gr, selectedPart, realFont).Width;
 
-								gr.FillRectangle(selection.BackBrush, verticalIndex + shift, verticalOffset, textWidth, lineHeight);
-								drawer.DrawText(selection.ForeBrush, test, verticalIndex + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
+								gr.FillRectangle(selection.BackBrush, horizontalOffset + shift, verticalOffset, textWidth, lineHeight);
+								drawer.DrawText(selection.ForeBrush, selectedPart, horizontalOffset + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
 
 								if (selectOffsetInLine + selectionLength < drawText.Length)
 								{
 									string part2 = drawText.Substring(selectionLength + selectOffsetInLine, drawText.Length - (selectionLength + selectOffsetInLine));
-									drawer.DrawText(brush, part2, verticalIndex + shift + textWidth, verticalOffset, currentTextWidth - textWidth, lineHeight, line.Index);
+									drawer.DrawText(brush, part2, horizontalOffset + shift + textWidth, verticalOffset, currentTextWidth - textWidth, lineHeight, line.Index);
 								}
 							}
 						}
 						else
-							drawer.DrawText(brush, drawText, verticalIndex + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
+							drawer.DrawText(brush, drawText, horizontalOffset + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
 					}
 					else
-						drawer.DrawText(brush, drawText, verticalIndex + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
+						drawer.DrawText(brush, drawText, horizontalOffset + shift, verticalOffset, currentTextWidth, lineHeight, line.Index);
 
 					verticalOffset += lineHeight;
 					line = null;

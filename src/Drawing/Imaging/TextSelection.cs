@@ -13,7 +13,7 @@ namespace Renvaren.Drawing.Imaging
 		public int Length;
 		public int StartIndex;
 
-		public static TextSelection Empty = new TextSelection((Brush)null);
+		public static TextSelection Empty = new TextSelection(null);
 
 		public TextSelection(Brush selectedBrush)
 		{
