@@ -44,11 +44,11 @@ namespace Renvaren.Drawing
 			{
 				if (m_backBuffers != null)
 				{
-					foreach (BackBuffer bf in m_backBuffers.Values)
+					foreach (BackBuffer backBuffer in m_backBuffers.Values)
 					{
-						if (bf != null)
+						if (backBuffer != null)
 						{
-							bf.Dispose();
+							backBuffer.Dispose();
 						}
 					}
 					m_backBuffers.Clear();

@@ -382,10 +382,10 @@ namespace Renvaren.Drawing {
                 ushort* ptr16 = null;
                 uint* ptr32 = null;
                 if (f565) {
-                    ptr16 = (ushort*)(short*)(void*)(System.IntPtr)Scan0;
+                    ptr16 = (ushort*)(void*)Scan0;
                     ptr16 += xPos + yPos * stride;
                 } else {
-                    ptr32 = (uint*)(int*)(void*)(System.IntPtr)Scan0;
+                    ptr32 = (uint*)(void*)Scan0;
                     ptr32 += xPos + yPos * stride;
                 }
 
@@ -403,7 +403,7 @@ namespace Renvaren.Drawing {
                             uint g1 = (c & 0x7E0u) >> 3;
                             uint b1 = (c & 0x1Fu) << 3;
 
-                            ptr16[x] = (ushort)((((r2 + ((uint)r1) * alphaInv) / 255u) << 8) & 0xF800u | (((g2 + ((uint)g1) * alphaInv) / 255u) << 3) & 0x7E0u | ((b2 + ((uint)b1) * alphaInv) / 255u) >> 3 & 0x1Fu);
+                            ptr16[x] = (ushort)((((r2 + r1 * alphaInv) / 255u) << 8) & 0xF800u | (((g2 + g1 * alphaInv) / 255u) << 3) & 0x7E0u | ((b2 + b1 * alphaInv) / 255u) >> 3 & 0x1Fu);
                         }
                         ptr16 += stride;
                     }
@@ -415,7 +415,7 @@ namespace Renvaren.Drawing {
                             uint g1 = (c & 0x00FF00u) >> 8;
                             uint b1 = c & 0x0000FFu;
 
-                            ptr32[x] = (((r2 + ((uint)r1) * alphaInv) / 255u) << 16) & 0xFF0000u | (((g2 + ((uint)g1) * alphaInv) / 255u) << 8) & 0x00FF00u | (b2 + ((uint)b1) * alphaInv) / 255u & 0x0000FFu;
+                            ptr32[x] = (((r2 + r1 * alphaInv) / 255u) << 16) & 0xFF0000u | (((g2 + g1 * alphaInv) / 255u) << 8) & 0x00FF00u | (b2 + b1 * alphaInv) / 255u & 0x0000FFu;
                         }
                         ptr32 += stride;
                     }
@@ -445,16 +445,14 @@ namespace Renvaren.Drawing {
                 w -= diff; srcX += diff;
             }
             if (dstX + w > m_width) {
-                int diff = (dstX + w - m_width);
-                w -= diff;
+                w -= (dstX + w - m_width);
             }
             if (dstY < 0) {
                 int diff = -dstY; dstY = 0;
                 h -= diff; srcY += diff;
             }
             if (dstY + h > m_height) {
-                int diff = (dstY + h - m_height);
-                h -= diff;
+                h -= (dstY + h - m_height);
             }
 
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height),
@@ -468,8 +466,8 @@ namespace Renvaren.Drawing {
                     unsafe {
                         int srcStride = bmpData.Stride / sizeof(uint);
                         int dstStride = m_stride / sizeof(ushort);
-                        uint* srcPtr = (uint*)(void*)(System.IntPtr)bmpData.Scan0;
-                        ushort* dstPtr = (ushort*)(short*)(void*)(System.IntPtr)m_scan0 + dstX + dstY * dstStride;
+                        uint* srcPtr = (uint*)(void*)bmpData.Scan0;
+                        ushort* dstPtr = (ushort*)(void*)m_scan0 + dstX + dstY * dstStride;
 
                         if ((mirror & BlendMirroring.Vertical) == 0) {
                             srcPtr += srcY * srcStride;
@@ -491,15 +489,15 @@ namespace Renvaren.Drawing {
                                 uint c0 = srcPtr[col];
                                 uint c = dstPtr[cols];
 
-                                uint alpha = ((uint)(c0 & 0xFF000000)) >> 24;
+                                uint alpha = (c0 & 0xFF000000) >> 24;
                                 uint alphaInv = 0xFFu - alpha;
-                                uint r2 = (uint)(c0 & 0x00FF0000) >> 16;
-                                uint g2 = (uint)(c0 & 0x0000FF00) >> 8;
-                                uint b2 = (uint)(c0 & 0x000000FF);
+                                uint r2 = (c0 & 0x00FF0000) >> 16;
+                                uint g2 = (c0 & 0x0000FF00) >> 8;
+                                uint b2 = c0 & 0x000000FF;
 
-                                uint r1 = (uint)(c & 0x0000F800) >> 8;
-                                uint g1 = (uint)(c & 0x000007E0) >> 3;
-                                uint b1 = (uint)(c & 0x0000001F) << 3;
+                                uint r1 = (c & 0x0000F800) >> 8;
+                                uint g1 = (c & 0x000007E0) >> 3;
+                                uint b1 = (c & 0x0000001F) << 3;
 
                                 //blend
                                 dstPtr[cols] = (ushort)(
@@ -543,8 +541,8 @@ namespace Renvaren.Drawing {
                 unsafe {
                     int srcStride = bmpData.Stride / sizeof(uint);
                     int dstStride = m_stride / sizeof(uint);
-                    uint* srcPtr = (uint*)(System.IntPtr)bmpData.Scan0;
-                    uint* dstPtr = (uint*)(System.IntPtr)m_scan0 + dstX + dstY * dstStride;
+                    uint* srcPtr = (uint*)bmpData.Scan0;
+                    uint* dstPtr = (uint*)m_scan0 + dstX + dstY * dstStride;
 
                     if ((mirror & BlendMirroring.Vertical) == 0) {
                         srcPtr += srcY * srcStride;
@@ -565,14 +563,14 @@ namespace Renvaren.Drawing {
                         for (int cols = 0, col = srcX1; cols < w; cols++, col += dx1) {
                             uint c0 = srcPtr[col];
                             uint c = dstPtr[cols];
-                            uint alpha = ((uint)(c0 & 0xFF000000)) >> 24;
+                            uint alpha = (c0 & 0xFF000000) >> 24;
                             uint alphaInv = 0xFFu - alpha;
-                            uint r2 = (uint)(c0 & 0x00FF0000) >> 16;
-                            uint g2 = (uint)(c0 & 0x0000FF00) >> 8;
-                            uint b2 = (uint)(c0 & 0x000000FF);
-                            uint r1 = (uint)(c & 0x00FF0000) >> 16;
-                            uint g1 = (uint)(c & 0x0000FF00) >> 8;
-                            uint b1 = (uint)(c & 0x000000FF);
+                            uint r2 = (c0 & 0x00FF0000) >> 16;
+                            uint g2 = (c0 & 0x0000FF00) >> 8;
+                            uint b2 = c0 & 0x000000FF;
+                            uint r1 = (c & 0x00FF0000) >> 16;
+                            uint g1 = (c & 0x0000FF00) >> 8;
+                            uint b1 = c & 0x000000FF;
                             //blend
                             dstPtr[cols] = ((r2 + r1 * alphaInv / 0xFFu) << 16 & 0xFF0000u) |
                                 ((g2 + g1 * alphaInv / 0xFFu) << 8 & 0x00FF00u) |
@@ -592,15 +590,15 @@ namespace Renvaren.Drawing {
             switch (pixelFormat) {
                 case PixelFormat.Format16bppRgb555:
                     pbmi.bmiHeader.biCompression = BI_BITFIELDS;
-                    pbmi.mask1 = unchecked((int)0x7C00);
-                    pbmi.mask2 = unchecked((int)0x3E0);
-                    pbmi.mask3 = unchecked((int)0x1F);
+                    pbmi.mask1 = 0x7C00;
+                    pbmi.mask2 = 0x3E0;
+                    pbmi.mask3 = 0x1F;
                     break;
                 case PixelFormat.Format16bppRgb565:
                     pbmi.bmiHeader.biCompression = BI_BITFIELDS;
-                    pbmi.mask1 = unchecked((int)0xF800);
-                    pbmi.mask2 = unchecked((int)0x7E0);
-                    pbmi.mask3 = unchecked((int)0x1F);
+                    pbmi.mask1 = 0xF800;
+                    pbmi.mask2 = 0x7E0;
+                    pbmi.mask3 = 0x1F;
                     break;
                 case PixelFormat.Format24bppRgb:
                 case PixelFormat.Format32bppRgb:
