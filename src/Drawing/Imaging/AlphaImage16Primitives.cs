@@ -113,7 +113,7 @@ namespace Renvaren.Drawing.Imaging
 			}
 		}
 
-		public unsafe void Fill(Rectangle dsrRect, int srcX, int srcY)
+		public unsafe void Fill(Rectangle dstRect, int srcX, int srcY)
 		{
 			ushort* pSrc = (ushort*)m_srcBmp.Scan0.ToPointer();
 			pSrc += srcY * srcStride;
@@ -121,7 +121,7 @@ namespace Renvaren.Drawing.Imaging
 			// the 565 pixel at the opacity of the copies
 			Color col = ColorEx.FromArgb((int)m_alpha, (int)((pixel >> 8) & 0xF8), 
 				(int)((pixel >> 3) & 0xFC), (int)((pixel << 3) & 0xF8));
-			Fill(dsrRect, col);
+			Fill(dstRect, col);
 		}
 	}
 }

@@ -38,8 +38,7 @@ namespace Renvaren.Drawing.Imaging
 			bool bColorKey = false;
 
 			FieldInfo fi;
-			Color col = Color.Empty;
-			uColorKey = (uint)col.ToArgb();
+			uColorKey = (uint)Color.Empty.ToArgb();
 			if (imageAttr != null)
 			{
 				fi = typeof(ImageAttributes).GetField("m_fKey", 
@@ -123,9 +122,8 @@ namespace Renvaren.Drawing.Imaging
 
 			// combine masked channels
 			t |= p;
-			uint ret = t;
 
-			return (ushort)ret;
+			return (ushort)t;
 		}
 
 		internal static ushort MakeAlpha16_16(uint opacity, uint srcPixel, uint destPixel)
@@ -165,9 +163,8 @@ namespace Renvaren.Drawing.Imaging
 
 			// combine masked channels
 			t |= p;
-			uint ret = t;
 
-			return (ushort)ret;
+			return (ushort)t;
 		}
 
 		public unsafe void Copy(int dstX, int dstY, Rectangle srcRect)
@@ -334,7 +331,7 @@ namespace Renvaren.Drawing.Imaging
 			}
 		}
 
-		public unsafe void Fill(Rectangle dsrRect, Color col)
+		public unsafe void Fill(Rectangle dstRect, Color col)
 		{
 			int dstStride = m_dstStride / 2;
 			ushort* pDst = (ushort*)m_dstScan0.ToPointer();
@@ -344,9 +341,9 @@ namespace Renvaren.Drawing.Imaging
 				return;
 
 			uint alpha = col.A;
-			int width = dsrRect.Width;
-			int height = dsrRect.Height;
-			pDst += dsrRect.X + dsrRect.Y * dstStride;
+			int width = dstRect.Width;
+			int height = dstRect.Height;
+			pDst += dstRect.X + dstRect.Y * dstStride;
 
 			while (height-- > 0)
 			{
@@ -358,7 +355,7 @@ namespace Renvaren.Drawing.Imaging
 			}
 		}
 
-		public unsafe void Fill(Rectangle dsrRect, int srcX, int srcY)
+		public unsafe void Fill(Rectangle dstRect, int srcX, int srcY)
 		{
 			int srcStride = m_srcStride / 4;
 			uint* pSrc = (uint*)m_srcScan0.ToPointer();
@@ -366,7 +363,7 @@ namespace Renvaren.Drawing.Imaging
 			uint pixel = pSrc[srcX];
 			Color col = ColorEx.FromArgb((int)(pixel >> 24), (int)((pixel >> 16) & 0xFF), 
 				(int)((pixel >> 8) & 0xFF), (int)(pixel & 0xFF));
-			Fill(dsrRect, col);
+			Fill(dstRect, col);
 		}
 	}
 }

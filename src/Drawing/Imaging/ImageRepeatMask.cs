@@ -35,19 +35,19 @@ namespace Renvaren.Drawing.Imaging
 			{
 				int d = imageSize - viewSize;
 
-				int dst1End = repeatCenter - d / 2;
-				if (dst1End < 0) dst1End = 0;
+				int cutStart = repeatCenter - d / 2;
+				if (cutStart < 0) cutStart = 0;
 
-				int dst2 = dst1End + d;
-				if (dst2 > imageSize)
+				int cutEnd = cutStart + d;
+				if (cutEnd > imageSize)
 				{
-					dst2 = imageSize;
-					dst1End = dst2 - d;
+					cutEnd = imageSize;
+					cutStart = cutEnd - d;
 				}
 
-				part[0].imgSize = dst1End;
-				part[2].imgPos = dst2;
-				part[2].imgSize = imageSize - dst2;
+				part[0].imgSize = cutStart;
+				part[2].imgPos = cutEnd;
+				part[2].imgSize = imageSize - cutEnd;
 
 				part[0].viewPos = dstLeft;
 				part[2].viewPos = dstLeft + part[0].imgSize;
@@ -147,19 +147,19 @@ namespace Renvaren.Drawing.Imaging
 		{
 			int w = viewMiddleSize;
 			int x = dstX;
-			int uw = r.Width;
-			int tw = uw;
+			int copyWidth = r.Width;
+			int tileWidth = copyWidth;
 
-			r.Width = uw;
+			r.Width = copyWidth;
 			while (w > 0)
 			{
 				draw.Copy(x, dstY, r);
-				w -= tw;
-				x += tw;
-				if (uw > w)
+				w -= tileWidth;
+				x += tileWidth;
+				if (copyWidth > w)
 				{
-					uw = w;
-					r.Width = uw;
+					copyWidth = w;
+					r.Width = copyWidth;
 				}
 			}
 		}
@@ -168,19 +168,19 @@ namespace Renvaren.Drawing.Imaging
 		{
 			int h = viewMiddleSize;
 			int y = dstY;
-			int uh = r.Height;
-			int th = uh;
+			int copyHeight = r.Height;
+			int tileHeight = copyHeight;
 
-			r.Height = uh;
+			r.Height = copyHeight;
 			while (h > 0)
 			{
 				draw.Copy(dstX, y, r);
-				h -= th;
-				y += th;
-				if (uh > h)
+				h -= tileHeight;
+				y += tileHeight;
+				if (copyHeight > h)
 				{
-					uh = h;
-					r.Height = uh;
+					copyHeight = h;
+					r.Height = copyHeight;
 				}
 			}
 		}
