@@ -158,59 +158,59 @@ namespace Renvaren.Drawing
 		/// <returns>Returns color based on parameters</returns>
 		public static Color ToColor(double hue, double saturation, double lightness)
 		{
-			double m_a;
+			double m2;
 			// compute m2
-			m_a = lightness <= 0.5 ? lightness * (1 + saturation) : lightness + saturation - lightness * saturation;
+			m2 = lightness <= 0.5 ? lightness * (1 + saturation) : lightness + saturation - lightness * saturation;
 
-			if (m_a > 0)
+			if (m2 > 0)
 			{
-				double m_f, m_fd;
-				m_f = lightness + lightness - m_a;
-				m_fd = (m_a - m_f) / m_a;
+				double m1, fd;
+				m1 = lightness + lightness - m2;
+				fd = (m2 - m1) / m2;
 
 				hue *= 6;
 
 				int sextant = (int)hue;
 
-				double m_fract = hue - sextant;
-				double m_v = m_a * m_fd * m_fract;
+				double fract = hue - sextant;
+				double v = m2 * fd * fract;
 
 				// compute v1-v6
-				double m_v1 = m_f + m_v;
-				double m_v2 = m_a - m_v;
+				double v1 = m1 + v;
+				double v2 = m2 - v;
 
 
 				switch (sextant % 6)
 				{
 					case 0:
-						return Color.FromArgb((int)(Convert.ToByte(255.0 * m_a)),
-							(int)Convert.ToByte(255.0 * m_v1),
-							(int)(Convert.ToByte(255.0 * m_f)));
+						return Color.FromArgb(Convert.ToByte(255.0 * m2),
+							Convert.ToByte(255.0 * v1),
+							Convert.ToByte(255.0 * m1));
 					case 1:
-						return Color.FromArgb((int)Convert.ToByte(255.0 * m_v2),
-							(int)Convert.ToByte(255.0 * m_a),
-							(int)(Convert.ToByte(255.0 * m_f)));
+						return Color.FromArgb(Convert.ToByte(255.0 * v2),
+							Convert.ToByte(255.0 * m2),
+							Convert.ToByte(255.0 * m1));
 					case 2:
-						return Color.FromArgb((int)Convert.ToByte(255.0 * m_f),
-							(int)Convert.ToByte(255.0 * m_a),
-							(int)(Convert.ToByte(255.0 * m_v1)));
+						return Color.FromArgb(Convert.ToByte(255.0 * m1),
+							Convert.ToByte(255.0 * m2),
+							Convert.ToByte(255.0 * v1));
 					case 3:
-						return Color.FromArgb((int)Convert.ToByte(255.0 * m_f),
-							(int)Convert.ToByte(255.0 * m_v2),
-							(int)(Convert.ToByte(255.0 * m_a)));
+						return Color.FromArgb(Convert.ToByte(255.0 * m1),
+							Convert.ToByte(255.0 * v2),
+							Convert.ToByte(255.0 * m2));
 					case 4:
-						return Color.FromArgb((int)Convert.ToByte(255.0 * m_v1),
-							(int)Convert.ToByte(255.0 * m_f),
-							(int)(Convert.ToByte(255.0 * m_a)));
+						return Color.FromArgb(Convert.ToByte(255.0 * v1),
+							Convert.ToByte(255.0 * m1),
+							Convert.ToByte(255.0 * m2));
 					case 5:
-						return Color.FromArgb((int)Convert.ToByte(255.0 * m_a),
-							(int)Convert.ToByte(255.0 * m_f),
-							(int)(Convert.ToByte(255.0 * m_v2)));
+						return Color.FromArgb(Convert.ToByte(255.0 * m2),
+							Convert.ToByte(255.0 * m1),
+							Convert.ToByte(255.0 * v2));
 					default:
 						break;
 				}
 			}
-			return m_a > 0 ? Color.Empty : Color.FromArgb(0, 0, 0);
+			return m2 > 0 ? Color.Empty : Color.FromArgb(0, 0, 0);
 		}
 
 		/// <summary>

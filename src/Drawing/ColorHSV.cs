@@ -32,7 +32,7 @@ namespace Renvaren.Drawing
 			max = r > g ? r : g;
 			max = max > b ? max : b;
 
-			m_v = (double)max / 255d;		// v
+			m_v = max / 255d;		// v
 
 			delta = max - min;
 
