@@ -532,8 +532,7 @@ namespace Renvaren.ImageManager
 							AddImage(imageName, imageDpi, imagePath, type);
 						else
 						{
-							XmlReader textReader = reader;
-							if (textReader != null)
+							if (reader != null)
 							{
 								if (folder == null)
 								{
@@ -549,7 +548,7 @@ namespace Renvaren.ImageManager
 										folder = "";
 								}
 
-								imagePath = SaveBase64ImageData(folder, imageName, textReader, imageDpi);
+								imagePath = SaveBase64ImageData(folder, imageName, reader, imageDpi);
 								if (imagePath != null)
 									AddImage(imageName, imageDpi, imagePath, ImageManagerMappingType.Content);
 							}
